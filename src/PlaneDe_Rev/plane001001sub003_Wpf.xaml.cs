@@ -1,0 +1,157 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace PlaneDe_Rev
+{
+    /// <summary>
+    /// Interaction logic for PLANE001001sub003_Wpf.xaml
+    /// </summary>
+    public partial class PLANE001001sub003_Wpf : Window
+    {
+        public ExternalCommandData commandData = null;
+        public MyProjectInfo.PLANE001001 plane_001001 = new MyProjectInfo.PLANE001001();
+        public bool ifRevit = false;
+        public PLANE001001sub003_Wpf(ExternalCommandData CommandData, MyProjectInfo.PLANE001001 PLANE_001001)
+        {
+            InitializeComponent();
+
+            
+            commandData = CommandData;
+            plane_001001 = PLANE_001001;
+            dataGrid.DataContext = plane_001001.ModelRelate;
+        }
+
+        private void button1_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+        private void ThreadUpModelData()
+        {
+        }
+
+        private void SettextBlock(string str)
+        {
+
+
+            if (this.Dispatcher.Thread != Thread.CurrentThread)
+            {
+                {
+                    this.Dispatcher.Invoke(new SettextBlockHandle(SettextBlock), str);
+                    return;
+                }
+            }
+            else
+            {
+                this.textBlock1.Text = str;
+            }
+        }
+        private void SettextBlock2(string str)
+        {
+
+
+            if (this.Dispatcher.Thread != Thread.CurrentThread)
+            {
+                {
+                    this.Dispatcher.Invoke(new SettextBlockHandle(SettextBlock2), str);
+                    return;
+                }
+            }
+            else
+            {
+                this.textBlock3.Text = str;
+            }
+        }
+
+        private void SetprogressBar(double proMax, double proMin, string speed = null)
+        {
+
+            if (this.Dispatcher.Thread != Thread.CurrentThread)
+            {
+                this.Dispatcher.Invoke(new SetprogressBarHandle(SetprogressBar), proMax, proMin, speed);
+                return;
+            }
+            else
+            {
+                string cc = null;
+                string bb = null;
+
+                if (proMax / 1024 / 1024 >= 1)
+                {
+                    cc = (proMax / 1024 / 1024).ToString("f2") + "MB";
+                }
+                else
+                {
+                    cc = (proMax / 1024).ToString("f1") + "KB";
+                }
+
+                if (proMin / 1024 / 1024 >= 1)
+                {
+                    bb = (proMin / 1024 / 1024).ToString("f2") + "MB";
+                }
+                else
+                {
+                    bb = (proMin / 1024).ToString("f1") + "KB";
+                }
+
+                this.textBlock1.Text = "当前传输文件大小：" + cc + ",已完成:" + bb + ",进度：" + (100 * proMin / proMax).ToString("f0") + "%,速率：" + speed + "......";
+                this.progressBar.Value = 100 * proMin / proMax;
+
+            }
+        }
+        delegate void SettextBlockHandle(string str);
+        delegate void SetprogressBarHandle(double proMax, double proMin, string speed = null);
+        private void button_Click(object sender, RoutedEventArgs e)
+        {
+            ifRevit = checkBox.IsChecked.Value;
+
+
+            if (ifRevit)
+            {
+                textBlock1.Text = "正在保存当前Revit模型......";
+                UIDocument _uidoc = commandData.Application.ActiveUIDocument;
+                Document _doc = _uidoc.Document;
+
+                _doc.Save();
+
+
+
+            }
+
+            for (int i = 0; i < plane_001001.ModelRelate.Count; i++)
+            {
+                if (plane_001001.ModelRelate[i].IfActiv)
+                {
+
+                    this.textBlock1.Text = ("创建错误情况描述清单......");
+
+                    System.IO.FileStream fs1 = System.IO.File.Create(plane_001001.ModelRelate[i].ModelPath + "/errorforTORBELOR.txt");
+                    System.IO.StreamWriter sw1 = new System.IO.StreamWriter(fs1, System.Text.Encoding.Default);
+                    sw1.Write("联系方式:" + textBox1.Text + "\r\n");
+                    sw1.Write("模型路径: " + plane_001001.ModelRelate[i].ModelPath + "\r\n");
+                    sw1.Write("模型类型: " + plane_001001.ModelRelate[i].ModelType + "\r\n");
+                    sw1.Write("错误情况描述:\r\n" + textBox.Text + "\r\n");
+                    sw1.Close();
+                    fs1.Close();
+                }
+            }
+
+
+
+
+            Thread oThread = new Thread(new ThreadStart(ThreadUpModelData));
+            oThread.Name = "子线程";
+            oThread.Start();
+
+
+
+
+        }
+    }
+}
