@@ -158,7 +158,7 @@ namespace PlaneDe_Rev
             if (PLANE_001001.GetRevitModelPath(Doc, commandData, false))
             {
                 PLANE_001001.LoadModelRelateData();
-                PLANE008001_Wpf Assembly = new PLANE008001_Wpf(commandData, PLANE_001001);
+                PLANE001001sub003_Wpf Assembly = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
                 Assembly.ShowDialog();
             }
 

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using MyClass;
+
+namespace MyMath
+{
+    /// <summary>
+    /// 几何计算
+    /// </summary>
+    public static class MathCal
+    {
+        /// <summary>
+        /// 两线段是否平行
+        /// </summary>
+        public static bool IfParallel(CMyLine line1, CMyLine line2, double tolerance)
+        {
+            throw new NotImplementedException("issue 3");
+        }
+
+        /// <summary>
+        /// 两平行线段之间的距离
+        /// </summary>
+        public static double CalDist(CMyLine line1, CMyLine line2, double tolerance)
+        {
+            throw new NotImplementedException("issue 3");
+        }
+
+        /// <summary>
+        /// 两点之间的距离
+        /// </summary>
+        public static double CalDist(CMyPoint point1, CMyPoint point2)
+        {
+            throw new NotImplementedException("issue 3");
+        }
+
+        /// <summary>
+        /// 两点之间的距离(ifPlane为true时只计平面距离)
+        /// </summary>
+        public static double CalDist(XYZ point1, XYZ point2, bool ifPlane)
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        /// <summary>
+        /// 两数是否近似相等
+        /// </summary>
+        public static bool IsNumAlmostEqual(double a, double b, double tolerance)
+        {
+            throw new NotImplementedException("issue 3");
+        }
+
+        /// <summary>
+        /// 点是否在多边形内
+        /// </summary>
+        public static bool IfPtInPolygon(XYZ point, List<XYZ> polygon)
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        /// <summary>
+        /// 两线段夹角与90度之差
+        /// </summary>
+        public static double GetAngDist_90(CMyLine line1, CMyLine line2)
+        {
+            throw new NotImplementedException("issue 8");
+        }
+    }
+}

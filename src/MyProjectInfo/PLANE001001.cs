@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using MyClass;
+
+namespace MyProjectInfo
+{
+    /// <summary>
+    /// 绑定数据的基类(属性变化时通知界面)
+    /// </summary>
+    public class CSimNotify : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            field = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+
+    /// <summary>
+    /// 计算模型关联设置
+    /// </summary>
+    public class PLANE001001 : CSimNotify
+    {
+        /// <summary>
+        /// Revit模型所在文件夹
+        /// </summary>
+        public string RevitModelPath = null;
+        /// <summary>
+        /// Revit模型名称(不含扩展名)
+        /// </summary>
+        public string RevitProName = null;
+        /// <summary>
+        /// 关联的计算模型
+        /// </summary>
+        public ObservableCollection<CSimModelRelateInfo> ModelRelate = new ObservableCollection<CSimModelRelateInfo>();
+        /// <summary>
+        /// 当前计算模型的楼层
+        /// </summary>
+        public ObservableCollection<CSimModelRelateFloorInfo> ModeFloorName = new ObservableCollection<CSimModelRelateFloorInfo>();
+        /// <summary>
+        /// 选中的楼层号
+        /// </summary>
+        public List<int> BeChooseFloors = new List<int>();
+
+        private bool ifBeam = true, ifColumn = true, ifWall = true, ifPlate = true, ifBase = true, ifActivAll = false, ifUpAll = false;
+        public bool IfBeam { get => ifBeam; set => Set(ref ifBeam, value); }
+        public bool IfColumn { get => ifColumn; set => Set(ref ifColumn, value); }
+        public bool IfWall { get => ifWall; set => Set(ref ifWall, value); }
+        public bool IfPlate { get => ifPlate; set => Set(ref ifPlate, value); }
+        public bool IfBase { get => ifBase; set => Set(ref ifBase, value); }
+        public bool IfActivAll { get => ifActivAll; set => Set(ref ifActivAll, value); }
+        public bool IfUpAll { get => ifUpAll; set => Set(ref ifUpAll, value); }
+
+        /// <summary>
+        /// 获取Revit模型的保存路径(未保存时返回false，ifTip为true时提示保存)
+        /// </summary>
+        public bool GetRevitModelPath(Document doc, ExternalCommandData commandData, bool ifTip)
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        /// <summary>
+        /// 读取关联数据
+        /// </summary>
+        public bool LoadModelRelateData()
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        /// <summary>
+        /// 保存关联数据
+        /// </summary>
+        public void SaveModelRelateData()
+        {
+            throw new NotImplementedException("issue 7");
+        }
+    }
+
+    /// <summary>
+    /// 关联的计算模型
+    /// </summary>
+    public class CSimModelRelateInfo : CSimNotify
+    {
+        private int modelId;
+        private string modelPath, modelType, devVector = "(0,0,0)";
+        private bool ifActiv, ifPub;
+        private double off_X, off_Y, off_Z;
+        public int ModelId { get => modelId; set => Set(ref modelId, value); }
+        public string ModelPath { get => modelPath; set => Set(ref modelPath, value); }
+        public string ModelType { get => modelType; set => Set(ref modelType, value); }
+        public bool IfActiv { get => ifActiv; set => Set(ref ifActiv, value); }
+        public bool IfPub { get => ifPub; set => Set(ref ifPub, value); }
+        public double Off_X { get => off_X; set => Set(ref off_X, value); }
+        public double Off_Y { get => off_Y; set => Set(ref off_Y, value); }
+        public double Off_Z { get => off_Z; set => Set(ref off_Z, value); }
+        public string DevVector { get => devVector; set => Set(ref devVector, value); }
+        /// <summary>
+        /// 无效区域
+        /// </summary>
+        public List<CMyNotUseBound> NotUseBoundList = new List<CMyNotUseBound>();
+        /// <summary>
+        /// 无效区域是否变化
+        /// </summary>
+        public bool ifNotUseBoundChange = false;
+    }
+
+    /// <summary>
+    /// 计算模型楼层
+    /// </summary>
+    public class CSimModelRelateFloorInfo : CSimNotify
+    {
+        private int floorNum;
+        private bool ifChoose;
+        public int FloorNum { get => floorNum; set => Set(ref floorNum, value); }
+        public bool IfChoose { get => ifChoose; set => Set(ref ifChoose, value); }
+    }
+
+    /// <summary>
+    /// 子规程设置
+    /// </summary>
+    public class PLANE002001
+    {
+        public string RevitModelPath = null;
+        public string RevitProName = null;
+        /// <summary>
+        /// 子规程列表
+        /// </summary>
+        public ObservableCollection<CSimSeedRegulation> SeedRegulationList = new ObservableCollection<CSimSeedRegulation>();
+
+        public bool GetRevitModelPath(Document doc, ExternalCommandData commandData, bool ifTip)
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        public void LoadData()
+        {
+            throw new NotImplementedException("issue 7");
+        }
+
+        public void SaveData()
+        {
+            throw new NotImplementedException("issue 7");
+        }
+    }
+
+    /// <summary>
+    /// 子规程(名称及视图名称前缀)
+    /// </summary>
+    public class CSimSeedRegulation : CSimNotify
+    {
+        private string seedRegulation, seedRegulation_F;
+        public string SeedRegulation { get => seedRegulation; set => Set(ref seedRegulation, value); }
+        public string SeedRegulation_F { get => seedRegulation_F; set => Set(ref seedRegulation_F, value); }
+        public string GetName()
+        {
+            return SeedRegulation;
+        }
+    }
+
+    /// <summary>
+    /// 文注加载
+    /// </summary>
+    public class PLANE003001
+    {
+        public ObservableCollection<CSimTextInfo> TextInfoList = new ObservableCollection<CSimTextInfo>();
+
+        public void LoadData(ExternalCommandData commandData)
+        {
+            throw new NotImplementedException("issue 4");
+        }
+
+        public void SaveData(ExternalCommandData commandData)
+        {
+            throw new NotImplementedException("issue 4");
+        }
+    }
+
+    /// <summary>
+    /// 文注族
+    /// </summary>
+    public class CSimTextInfo : CSimNotify
+    {
+        private string textPath, textName;
+        public CSimTextInfo(string path, string name)
+        {
+            textPath = path;
+            textName = name;
+        }
+        public string TextPath { get => textPath; set => Set(ref textPath, value); }
+        public string TextName { get => textName; set => Set(ref textName, value); }
+    }
+
+    /// <summary>
+    /// 文字样式管理
+    /// </summary>
+    public class PLANE009001
+    {
+        public ObservableCollection<CSimTextTypeInfo> TextTypeList = new ObservableCollection<CSimTextTypeInfo>();
+
+        public void LoadData(ExternalCommandData commandData)
+        {
+            throw new NotImplementedException("issue 4");
+        }
+
+        public void SaveData(ExternalCommandData commandData)
+        {
+            throw new NotImplementedException("issue 4");
+        }
+    }
+
+    /// <summary>
+    /// 文字样式(字体、字高、宽度系数)
+    /// </summary>
+    public class CSimTextTypeInfo : CSimNotify
+    {
+        private string textType, textSize, textScale;
+        public string TextType { get => textType; set => Set(ref textType, value); }
+        public string TextSize { get => textSize; set => Set(ref textSize, value); }
+        public string TextScale { get => textScale; set => Set(ref textScale, value); }
+        public string OldTextType;
+        public string OldTextSize;
+        public string OldTextScale;
+        public double theSize;
+        public double theScal;
+        public bool ifChange = false;
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for TORBELOR's licence server and calculation-data interface (MyDataInterface, CalFunction),
+// modules outside this repository.
+using System;
+using MyProjectInfo;
+
+namespace MyDataInterface
+{
+    /// <summary>
+    /// 计算软件
+    /// </summary>
+    public enum CalSoft { PKPM, YJK, SIM, ETABS }
+
+    /// <summary>
+    /// 计算数据类型
+    /// </summary>
+    public enum CalInf { PM1, PM2 }
+
+    public static class DATAInterface
+    {
+        /// <summary>
+        /// 校验授权并整理计算模型数据(>10000:授权无效)
+        /// </summary>
+        public static int Main(CSimModelRelateInfo modelRelate, string proPath, string softPath)
+        {
+            throw new NotImplementedException("issue 8");
+        }
+
+        /// <summary>
+        /// 校验YJK模型及授权(>10000:授权无效)
+        /// </summary>
+        public static int CheckYjk(CSimModelRelateInfo modelRelate)
+        {
+            throw new NotImplementedException("issue 8");
+        }
+
+        /// <summary>
+        /// 计算模型的楼层数
+        /// </summary>
+        public static int GetFloorNum(CSimModelRelateInfo modelRelate)
+        {
+            throw new NotImplementedException("issue 8");
+        }
+    }
+}
+
+namespace CalFunction
+{
+    using MyDataInterface;
+
+    public static class CFunc
+    {
+        /// <summary>
+        /// 由计算模型生成SIM数据文件
+        /// </summary>
+        public static void CreatSIMFile(string modelPath, string proPath, CalSoft soft, CalInf inf)
+        {
+            throw new NotImplementedException("issue 8");
+        }
+    }
+}
