@@ -1,6 +1,9 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Threading;
 
@@ -32,8 +35,75 @@ namespace PlaneDe_Rev
         {
             this.Close();
         }
+        private static string ModelDir(MyProjectInfo.CSimModelRelateInfo m)
+        {
+            //PKPM、YJK为模型文件夹，其余为模型文件
+            return m.ModelType == "PKPM" || m.ModelType == "YJK" ? m.ModelPath : Path.GetDirectoryName(m.ModelPath);
+        }
         private void ThreadUpModelData()
         {
+            try
+            {
+                //上传服务器地址(UpServer.dat)，每次上传一个文件夹
+                string url = File.ReadAllText(Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "UpServer.dat"), Encoding.Default).Trim().TrimEnd('/')
+                    + "/" + Uri.EscapeDataString(plane_001001.RevitProName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss")) + "/";
+                //本地文件及服务器上的相对路径
+                List<string[]> files = new List<string[]>();
+                for (int i = 0; i < plane_001001.ModelRelate.Count; i++)
+                {
+                    if (plane_001001.ModelRelate[i].IfActiv)
+                    {
+                        foreach (string f in Directory.GetFiles(ModelDir(plane_001001.ModelRelate[i])))
+                            files.Add(new[] { f, "ID" + plane_001001.ModelRelate[i].ModelId + "/" + Uri.EscapeDataString(Path.GetFileName(f)) });
+                    }
+                }
+                if (ifRevit)
+                {
+                    string rvt = Path.Combine(plane_001001.RevitModelPath, plane_001001.RevitProName + ".rvt");
+                    files.Add(new[] { rvt, Uri.EscapeDataString(Path.GetFileName(rvt)) });
+                }
+
+                double total = 0, done = 0;
+                foreach (string[] f in files)
+                    total += new FileInfo(f[0]).Length;
+                DateTime start = DateTime.Now;
+                byte[] buf = new byte[65536];
+                for (int k = 0; k < files.Count; k++)
+                {
+                    SettextBlock2("正在上传(" + (k + 1) + "/" + files.Count + ")：" + Path.GetFileName(files[k][0]));
+                    HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url + files[k][1]);
+                    req.Method = "PUT";
+                    req.AllowWriteStreamBuffering = false;
+                    using (FileStream fs = new FileStream(files[k][0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        req.ContentLength = fs.Length;
+                        using (Stream rs = req.GetRequestStream())
+                        {
+                            int n;
+                            while ((n = fs.Read(buf, 0, buf.Length)) > 0)
+                            {
+                                rs.Write(buf, 0, n);
+                                done += n;
+                                double v = done / Math.Max((DateTime.Now - start).TotalSeconds, 0.001);
+                                SetprogressBar(total, done, v >= 1024 * 1024 ? (v / 1024 / 1024).ToString("f2") + "MB/s" : (v / 1024).ToString("f1") + "KB/s");
+                            }
+                        }
+                    }
+                    //服务器回答OK
+                    using (StreamReader sr = new StreamReader(req.GetResponse().GetResponseStream()))
+                    {
+                        string answer = sr.ReadToEnd();
+                        if (answer != "OK")
+                            throw new WebException(answer);
+                    }
+                }
+                SettextBlock("模型上传完成，感谢您的反馈！");
+                SettextBlock2("共上传" + files.Count + "个文件");
+            }
+            catch (Exception ex)
+            {
+                SettextBlock("模型上传失败：" + ex.Message);
+            }
         }
 
         private void SettextBlock(string str)
@@ -131,7 +201,7 @@ namespace PlaneDe_Rev
 
                     this.textBlock1.Text = ("创建错误情况描述清单......");
 
-                    System.IO.FileStream fs1 = System.IO.File.Create(plane_001001.ModelRelate[i].ModelPath + "/errorforTORBELOR.txt");
+                    System.IO.FileStream fs1 = System.IO.File.Create(Path.Combine(ModelDir(plane_001001.ModelRelate[i]), "errorforTORBELOR.txt"));
                     System.IO.StreamWriter sw1 = new System.IO.StreamWriter(fs1, System.Text.Encoding.Default);
                     sw1.Write("联系方式:" + textBox1.Text + "\r\n");
                     sw1.Write("模型路径: " + plane_001001.ModelRelate[i].ModelPath + "\r\n");
