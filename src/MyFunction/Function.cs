@@ -96,7 +96,7 @@ namespace MyFunction
         /// </summary>
         public static bool CheckIfModelSave(ExternalCommandData commandData, Document doc)
         {
-            throw new NotImplementedException("issue 5");
+            return PlaneDe_Rev.PlatePlugIn.TipForSaveAs(doc, commandData.Application);
         }
 
         /// <summary>

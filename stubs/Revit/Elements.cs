@@ -169,7 +169,7 @@ namespace Autodesk.Revit.DB
         public FloorType() { Category = new Category(BuiltInCategory.OST_Floors); }
     }
 
-    public class Floor : Element
+    public partial class Floor : Element
     {
         public Floor() { Category = new Category(BuiltInCategory.OST_Floors); }
         public FloorType FloorType => Document.GetElement(GetTypeId()) as FloorType;
