@@ -15,7 +15,11 @@ namespace MyMath
         /// </summary>
         public static bool IfParallel(CMyLine line1, CMyLine line2, double tolerance)
         {
-            throw new NotImplementedException("issue 3");
+            double dx1 = line1.Endx - line1.Stx, dy1 = line1.Endy - line1.Sty;
+            double dx2 = line2.Endx - line2.Stx, dy2 = line2.Endy - line2.Sty;
+            //方向叉积(夹角正弦)
+            double sin = (dx1 * dy2 - dy1 * dx2) / Math.Sqrt(dx1 * dx1 + dy1 * dy1) / Math.Sqrt(dx2 * dx2 + dy2 * dy2);
+            return Math.Abs(sin) < tolerance;
         }
 
         /// <summary>
@@ -23,7 +27,13 @@ namespace MyMath
         /// </summary>
         public static double CalDist(CMyLine line1, CMyLine line2, double tolerance)
         {
-            throw new NotImplementedException("issue 3");
+            if (!IfParallel(line1, line2, tolerance))
+            {
+                return double.MaxValue;
+            }
+            //line2起点到line1所在直线的距离
+            double dx = line1.Endx - line1.Stx, dy = line1.Endy - line1.Sty;
+            return Math.Abs(dx * (line2.Sty - line1.Sty) - dy * (line2.Stx - line1.Stx)) / Math.Sqrt(dx * dx + dy * dy);
         }
 
         /// <summary>
@@ -31,7 +41,8 @@ namespace MyMath
         /// </summary>
         public static double CalDist(CMyPoint point1, CMyPoint point2)
         {
-            throw new NotImplementedException("issue 3");
+            double dx = point1.x - point2.x, dy = point1.y - point2.y, dz = point1.z - point2.z;
+            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
         /// <summary>
@@ -47,7 +58,7 @@ namespace MyMath
         /// </summary>
         public static bool IsNumAlmostEqual(double a, double b, double tolerance)
         {
-            throw new NotImplementedException("issue 3");
+            return Math.Abs(a - b) < tolerance;
         }
 
         /// <summary>

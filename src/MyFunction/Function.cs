@@ -40,7 +40,25 @@ namespace MyFunction
         /// </summary>
         public static void LinkCAD(ExternalCommandData commandData, string CadPath)
         {
-            throw new NotImplementedException("issue 3");
+            Document doc = commandData.Application.ActiveUIDocument.Document;
+            try
+            {
+                using (Transaction trans = new Transaction(doc, "载入CAD链接"))
+                {
+                    trans.Start();
+                    DWGImportOptions dwgImportOption = new DWGImportOptions();
+                    dwgImportOption.AutoCorrectAlmostVHLines = true;
+                    ElementId eid = null;
+                    doc.Link(CadPath, dwgImportOption, doc.ActiveView, out eid);
+                    ImportInstance ImportInst = doc.GetElement(eid) as ImportInstance;
+                    ImportInst.Pinned = false;
+                    trans.Commit();
+                }
+            }
+            catch
+            {
+                System.Windows.Forms.MessageBox.Show("载入CAD链接失败，请检查CAD链接路径是否正确！");
+            }
         }
 
         /// <summary>
@@ -48,7 +66,39 @@ namespace MyFunction
         /// </summary>
         public static void ReMoveCAD(ExternalCommandData commandData, string CadPath)
         {
-            throw new NotImplementedException("issue 3");
+            Document doc = commandData.Application.ActiveUIDocument.Document;
+            try
+            {
+                CADLinkType cADLinkType = null;
+                foreach (Element e1 in new FilteredElementCollector(doc).OfClass(typeof(ImportInstance)))
+                {
+                    CADLinkType linkType = doc.GetElement(e1.GetTypeId()) as CADLinkType;
+                    if (ModelPathUtils.ConvertModelPathToUserVisiblePath(linkType.GetExternalFileReference().GetAbsolutePath()) == CadPath)
+                    {
+                        cADLinkType = linkType;
+                        break;
+                    }
+                }
+                if (cADLinkType != null)
+                {
+                    //删除链接类型及其实例
+                    using (Transaction trans = new Transaction(doc, "移除CAD链接"))
+                    {
+                        trans.Start();
+                        doc.Delete(cADLinkType.Id);
+                        trans.Commit();
+                    }
+                    System.Windows.Forms.MessageBox.Show("CAD链接已成功移除！");
+                }
+                else
+                {
+                    System.Windows.Forms.MessageBox.Show("CAD链接不存在或已被移除！");
+                }
+            }
+            catch
+            {
+                System.Windows.Forms.MessageBox.Show("操作失败，请检查CAD链接路径是否有误！");
+            }
         }
 
         /// <summary>
