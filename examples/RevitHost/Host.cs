@@ -28,6 +28,7 @@ namespace RevitHost
         {
             folder = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
             addIns = XDocument.Load(manifestPath).Root.Elements("AddIn").ToList();
+            App.SetFamilyParameter("注释线", "文字定位", StorageType.Double);  // 注释线族文件定义的实例参数
             Doc = App.NewProjectDocument("Structural Analysis-DefaultCHSCHS.rte");
             UIApp = new UIApplication(App) { ActiveUIDocument = new UIDocument(Doc) };
             foreach (XElement a in addIns.Where(a => (string)a.Attribute("Type") == "Application"))

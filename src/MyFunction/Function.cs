@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyProjectInfo;
@@ -52,11 +53,25 @@ namespace MyFunction
         }
 
         /// <summary>
-        /// 载入族(folder\familyName.rfa)并返回激活的族类型
+        /// 载入族(folder\familyName.rfa，已载入则不再载入)并返回激活的族类型(symbolName为null时取第一个)
         /// </summary>
         public static FamilySymbol LoadFamilySym(Document doc, string folder, string familyName, string symbolName)
         {
-            throw new NotImplementedException("issue 4");
+            Family family = new FilteredElementCollector(doc).OfClass(typeof(Family)).FirstOrDefault(f => f.Name == familyName) as Family;
+            if (family == null)
+            {
+                doc.LoadFamily(Path.Combine(folder, familyName + ".rfa"), out family);
+            }
+            foreach (ElementId id in family.GetFamilySymbolIds())
+            {
+                FamilySymbol symbol = doc.GetElement(id) as FamilySymbol;
+                if (symbolName == null || symbol.Name == symbolName)
+                {
+                    if (!symbol.IsActive) symbol.Activate();
+                    return symbol;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -64,31 +79,79 @@ namespace MyFunction
         /// </summary>
         public static void PlaceText(Document doc, UIDocument uidoc, string path)
         {
-            throw new NotImplementedException("issue 4");
+            FamilySymbol symbol = null;
+            using (Transaction trans = new Transaction(doc, "载入文注族"))
+            {
+                trans.Start();
+                symbol = LoadFamilySym(doc, Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), null);
+                trans.Commit();
+            }
+            uidoc.PromptForFamilyInstancePlacement(symbol);
         }
 
         /// <summary>
-        /// 修改文字类型的字体、大小及宽度系数
+        /// 修改文字类型的字体、大小及宽度系数(原值与列表中某行原值相同且该行已修改者)，返回修改的个数
         /// </summary>
-        public static void ChangFontType1(Document doc, PLANE009001 plane009001)
+        public static int ChangFontType1(Document doc, PLANE009001 plane009001)
         {
-            throw new NotImplementedException("issue 4");
+            int count = 0;
+            using (Transaction trans = new Transaction(doc, "修改文字样式"))
+            {
+                trans.Start();
+                foreach (Element type in new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)))
+                {
+                    Parameter font = type.LookupParameter("文字字体"), size = type.LookupParameter("文字大小"), scale = type.LookupParameter("宽度系数");
+                    foreach (CSimTextTypeInfo info in plane009001.TextTypeList)
+                    {
+                        if (IfTextChange(info) && font.AsString() == info.OldTextType && Math.Abs(size.AsDouble() * 304.8 - Convert.ToDouble(info.OldTextSize)) < 0.001 && Math.Abs(scale.AsDouble() - Convert.ToDouble(info.OldTextScale)) < 0.001)
+                        {
+                            font.Set(info.TextType);
+                            size.Set(info.theSize / 304.8);
+                            scale.Set(info.theScal);
+                            count++;
+                            break;
+                        }
+                    }
+                }
+                trans.Commit();
+            }
+            return count;
         }
 
         /// <summary>
-        /// 修改文字字体
+        /// 修改文字字体(尺寸标注类型，字体与某行原字体相同者)
         /// </summary>
         public static void ChangFontType2(Document doc, PLANE009001 plane009001)
         {
-            throw new NotImplementedException("issue 4");
+            using (Transaction trans = new Transaction(doc, "修改文字字体"))
+            {
+                trans.Start();
+                foreach (Element type in new FilteredElementCollector(doc).OfClass(typeof(DimensionType)))
+                {
+                    Parameter font = type.LookupParameter("文字字体");
+                    CSimTextTypeInfo info = font == null ? null : plane009001.TextTypeList.FirstOrDefault(t => IfTextChange(t) && t.OldTextType == font.AsString());
+                    if (info != null) font.Set(info.TextType);
+                }
+                trans.Commit();
+            }
         }
 
         /// <summary>
-        /// 修改注释族内的文字字体
+        /// 修改注释族内的文字(编辑族，有修改时重新载入)
         /// </summary>
         public static void ChangFontType2(Document doc, FamilySymbol familySymbol, PLANE009001 plane009001)
         {
-            throw new NotImplementedException("issue 4");
+            Document familyDoc = doc.EditFamily(familySymbol.Family);
+            if (ChangFontType1(familyDoc, plane009001) > 0)
+            {
+                familyDoc.LoadFamily(doc, new MyClass.CMyFamilyLoadOptions());
+            }
+            familyDoc.Close(false);
+        }
+
+        private static bool IfTextChange(CSimTextTypeInfo info)
+        {
+            return info.TextType != info.OldTextType || info.TextSize != info.OldTextSize || info.TextScale != info.OldTextScale;
         }
 
         /// <summary>

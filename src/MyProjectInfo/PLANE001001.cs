@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -170,14 +172,23 @@ namespace MyProjectInfo
     {
         public ObservableCollection<CSimTextInfo> TextInfoList = new ObservableCollection<CSimTextInfo>();
 
+        /// <summary>
+        /// 读取文注族列表(每行: 路径\t名称)
+        /// </summary>
         public void LoadData(ExternalCommandData commandData)
         {
-            throw new NotImplementedException("issue 4");
+            string file = Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextInfo.dat");
+            if (!File.Exists(file)) return;
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string[] s = line.Split('\t');
+                TextInfoList.Add(new CSimTextInfo(s[0], s[1]));
+            }
         }
 
         public void SaveData(ExternalCommandData commandData)
         {
-            throw new NotImplementedException("issue 4");
+            File.WriteAllLines(Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextInfo.dat"), TextInfoList.Select(t => t.TextPath + "\t" + t.TextName));
         }
     }
 
@@ -203,14 +214,32 @@ namespace MyProjectInfo
     {
         public ObservableCollection<CSimTextTypeInfo> TextTypeList = new ObservableCollection<CSimTextTypeInfo>();
 
+        /// <summary>
+        /// 读取文字样式(每行: 字体\t字高mm\t宽度系数)；无文件时取当前文档的文字类型
+        /// </summary>
         public void LoadData(ExternalCommandData commandData)
         {
-            throw new NotImplementedException("issue 4");
+            string file = Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextType.dat");
+            if (File.Exists(file))
+            {
+                foreach (string line in File.ReadAllLines(file)) Add(line.Split('\t'));
+                return;
+            }
+            foreach (Element type in new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document).OfClass(typeof(TextNoteType)))
+            {
+                string[] s = { type.LookupParameter("文字字体").AsString(), (type.LookupParameter("文字大小").AsDouble() * 304.8).ToString("0.###"), type.LookupParameter("宽度系数").AsDouble().ToString("0.###") };
+                if (!TextTypeList.Any(t => t.TextType == s[0] && t.TextSize == s[1] && t.TextScale == s[2])) Add(s);
+            }
+        }
+
+        private void Add(string[] s)
+        {
+            TextTypeList.Add(new CSimTextTypeInfo { TextType = s[0], TextSize = s[1], TextScale = s[2], OldTextType = s[0], OldTextSize = s[1], OldTextScale = s[2] });
         }
 
         public void SaveData(ExternalCommandData commandData)
         {
-            throw new NotImplementedException("issue 4");
+            File.WriteAllLines(Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextType.dat"), TextTypeList.Select(t => t.TextType + "\t" + t.TextSize + "\t" + t.TextScale));
         }
     }
 

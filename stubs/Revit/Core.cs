@@ -244,7 +244,7 @@ namespace Autodesk.Revit.DB
 
     // ---------------------------------------------------------------- documents and transactions
 
-    public class Document
+    public partial class Document
     {
         private readonly Dictionary<int, Element> elements = new Dictionary<int, Element>();
         private int nextId = 1;

@@ -175,7 +175,7 @@ namespace Autodesk.Revit.DB
         public FloorType FloorType => Document.GetElement(GetTypeId()) as FloorType;
     }
 
-    public class Family : Element
+    public partial class Family : Element
     {
         internal readonly List<ElementId> SymbolIds = new List<ElementId>();
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(SymbolIds);
