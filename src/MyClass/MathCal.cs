@@ -39,7 +39,8 @@ namespace MyMath
         /// </summary>
         public static double CalDist(XYZ point1, XYZ point2, bool ifPlane)
         {
-            throw new NotImplementedException("issue 7");
+            double dz = ifPlane ? 0 : point1.Z - point2.Z;
+            return Math.Sqrt(Math.Pow(point1.X - point2.X, 2) + Math.Pow(point1.Y - point2.Y, 2) + dz * dz);
         }
 
         /// <summary>
@@ -55,7 +56,17 @@ namespace MyMath
         /// </summary>
         public static bool IfPtInPolygon(XYZ point, List<XYZ> polygon)
         {
-            throw new NotImplementedException("issue 7");
+            //射线法(只计平面)
+            bool ifIn = false;
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
+            {
+                XYZ a = polygon[i], b = polygon[j];
+                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < a.X + (point.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y))
+                {
+                    ifIn = !ifIn;
+                }
+            }
+            return ifIn;
         }
 
         /// <summary>

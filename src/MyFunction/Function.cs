@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyProjectInfo;
@@ -112,7 +113,19 @@ namespace MyFunction
         /// </summary>
         public static string GetModelType(string modelPath)
         {
-            throw new NotImplementedException("issue 7");
+            if (!Directory.Exists(modelPath))
+            {
+                return null;
+            }
+            if (Directory.GetFiles(modelPath, "*.jws").Length > 0)
+            {
+                return "PKPM";
+            }
+            if (Directory.GetFiles(modelPath, "*.yjk").Length > 0)
+            {
+                return "YJK";
+            }
+            return null;
         }
 
         /// <summary>
@@ -120,7 +133,7 @@ namespace MyFunction
         /// </summary>
         public static bool IfModelExist(Document doc, int modelId)
         {
-            throw new NotImplementedException("issue 7");
+            return new FilteredElementCollector(doc).OfClass(typeof(Level)).Any(l => CSimProject_Rev.IfInModel(l, new[] { modelId }));
         }
 
         /// <summary>
@@ -128,7 +141,12 @@ namespace MyFunction
         /// </summary>
         public static void DetailCurveStyle(Document doc, int type, ref DetailCurve detailCurve)
         {
-            throw new NotImplementedException("issue 7");
+            Categories categories = doc.Settings.Categories;
+            Category lines = categories.get_Item(BuiltInCategory.OST_Lines);
+            string name = type == 1 ? "无效区域边界_红" : "无效区域边界_白";
+            Category style = lines.SubCategories.Contains(name) ? lines.SubCategories.get_Item(name) : categories.NewSubcategory(lines, name);
+            style.LineColor = type == 1 ? new Color(255, 0, 0) : new Color(255, 255, 255);
+            detailCurve.LineStyle = style.GetGraphicsStyle(GraphicsStyleType.Projection);
         }
 
         /// <summary>

@@ -87,46 +87,6 @@ namespace MyProjectInfo
         }
 
         /// <summary>
-        /// 获取各楼层中属于指定计算模型的墙
-        /// </summary>
-        public void GetWallInfo_Rev(Document doc, List<int> modelIdList, int type, bool ifAll, string str)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取楼层(标高)
-        /// </summary>
-        public void GetFloorInfo_Rev(Document doc)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取各楼层中属于指定计算模型的梁段
-        /// </summary>
-        public void GetBeamSpanInfo_Rev(Document doc, List<int> modelIdList)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取各楼层中属于指定计算模型的楼板
-        /// </summary>
-        public void GetPlateInfo_Rev(Document doc, int modelId)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 清除指定计算模型对应的标高及构件
-        /// </summary>
-        public void LevelClear(ExternalCommandData commandData, Document doc, int modelId)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
         /// 绘制差异标记(带标记的云线)并列出信息
         /// </summary>
         public void ShowImportErrorInfo(Document doc, string title, Rectangle rect, string tag)

@@ -2,7 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyClass;
@@ -62,15 +67,62 @@ namespace MyProjectInfo
         /// </summary>
         public bool GetRevitModelPath(Document doc, ExternalCommandData commandData, bool ifTip)
         {
-            throw new NotImplementedException("issue 7");
+            if (doc.PathName == "")
+            {
+                if (ifTip)
+                {
+                    TaskDialog taskDialog = new TaskDialog("消息提醒");
+                    taskDialog.MainContent = "当前模型未设置保存路径，请先设置！";
+                    taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "【保存当前项目】");
+                    taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "【退出且不保存】");
+                    if (taskDialog.Show() == TaskDialogResult.CommandLink1)
+                    {
+                        commandData.Application.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.SaveAs));
+                    }
+                }
+                return false;
+            }
+            RevitModelPath = Path.GetDirectoryName(doc.PathName);
+            RevitProName = Path.GetFileNameWithoutExtension(doc.PathName);
+            return true;
         }
 
         /// <summary>
-        /// 读取关联数据
+        /// 读取关联数据(无数据文件即未关联)
         /// </summary>
         public bool LoadModelRelateData()
         {
-            throw new NotImplementedException("issue 7");
+            string file = DataFile(RevitModelPath, RevitProName, "ModelRelate.xml");
+            if (!File.Exists(file))
+            {
+                return true;
+            }
+            try
+            {
+                XElement root = XElement.Load(file);
+                FromXml(root, this);
+                foreach (XElement x in root.Elements("Model"))
+                {
+                    CSimModelRelateInfo info = FromXml(x, new CSimModelRelateInfo());
+                    foreach (XElement b in x.Elements("Bound"))
+                    {
+                        CMyNotUseBound bound = new CMyNotUseBound { Type = (int)b.Attribute("Type") };
+                        bound.NotUseBound.AddRange(b.Elements("Pt").Select(p => new XYZ((double)p.Attribute("X"), (double)p.Attribute("Y"), (double)p.Attribute("Z"))));
+                        info.NotUseBoundList.Add(bound);
+                    }
+                    ModelRelate.Add(info);
+                }
+                foreach (XElement x in root.Elements("Floor"))
+                {
+                    ModeFloorName.Add(FromXml(x, new CSimModelRelateFloorInfo()));
+                }
+                return true;
+            }
+            catch
+            {
+                TaskDialog.Show("消息提醒", "计算模型关联数据读取出错！");
+                return false;
+            }
         }
 
         /// <summary>
@@ -78,7 +130,51 @@ namespace MyProjectInfo
         /// </summary>
         public void SaveModelRelateData()
         {
-            throw new NotImplementedException("issue 7");
+            XElement root = ToXml("ModelRelate", this);
+            foreach (CSimModelRelateInfo info in ModelRelate)
+            {
+                XElement x = ToXml("Model", info);
+                foreach (CMyNotUseBound b in info.NotUseBoundList)
+                {
+                    x.Add(new XElement("Bound", new XAttribute("Type", b.Type),
+                        b.NotUseBound.Select(p => new XElement("Pt", new XAttribute("X", p.X), new XAttribute("Y", p.Y), new XAttribute("Z", p.Z)))));
+                }
+                root.Add(x);
+            }
+            root.Add(ModeFloorName.Select(f => ToXml("Floor", f)));
+            string file = DataFile(RevitModelPath, RevitProName, "ModelRelate.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            root.Save(file);
+        }
+
+        /// <summary>
+        /// 模型旁[ProData]文件夹中的数据文件
+        /// </summary>
+        internal static string DataFile(string revitModelPath, string revitProName, string name)
+        {
+            return Path.Combine(revitModelPath, revitProName + "[ProData]", name);
+        }
+
+        /// <summary>
+        /// 属性写为XML属性
+        /// </summary>
+        internal static XElement ToXml(string name, object o)
+        {
+            return new XElement(name, o.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetValue(o) != null).Select(p => new XAttribute(p.Name, p.GetValue(o))));
+        }
+
+        /// <summary>
+        /// 由XML属性读回属性
+        /// </summary>
+        internal static T FromXml<T>(XElement x, T o)
+        {
+            foreach (XAttribute a in x.Attributes())
+            {
+                PropertyInfo p = typeof(T).GetProperty(a.Name.LocalName);
+                p.SetValue(o, Convert.ChangeType(a.Value, p.PropertyType, CultureInfo.InvariantCulture));
+            }
+            return o;
         }
     }
 
@@ -135,17 +231,48 @@ namespace MyProjectInfo
 
         public bool GetRevitModelPath(Document doc, ExternalCommandData commandData, bool ifTip)
         {
-            throw new NotImplementedException("issue 7");
+            PLANE001001 plane001001 = new PLANE001001();
+            bool ifSave = plane001001.GetRevitModelPath(doc, commandData, ifTip);
+            RevitModelPath = plane001001.RevitModelPath;
+            RevitProName = plane001001.RevitProName;
+            return ifSave;
         }
 
+        /// <summary>
+        /// 读取子规程(未保存过时为默认列表：2为墙柱提资平面，4为模板平面)
+        /// </summary>
         public void LoadData()
         {
-            throw new NotImplementedException("issue 7");
+            SeedRegulationList.Clear();
+            if (File.Exists(DataFile()))
+            {
+                foreach (XElement x in XElement.Load(DataFile()).Elements("Item"))
+                {
+                    SeedRegulationList.Add(PLANE001001.FromXml(x, new CSimSeedRegulation()));
+                }
+                return;
+            }
+            foreach (string s in new[] { "基础平面,基础-", "墙柱平面,墙柱-", "墙柱提资平面,墙柱提资-", "梁配筋平面,梁配筋-", "模板平面,模板-" })
+            {
+                SeedRegulationList.Add(new CSimSeedRegulation { SeedRegulation = s.Split(',')[0], SeedRegulation_F = s.Split(',')[1] });
+            }
         }
 
+        /// <summary>
+        /// 保存子规程(模型未保存时不保存)
+        /// </summary>
         public void SaveData()
         {
-            throw new NotImplementedException("issue 7");
+            if (DataFile() != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(DataFile()));
+                new XElement("SeedRegulation", SeedRegulationList.Select(r => PLANE001001.ToXml("Item", r))).Save(DataFile());
+            }
+        }
+
+        private string DataFile()
+        {
+            return RevitModelPath == null ? null : PLANE001001.DataFile(RevitModelPath, RevitProName, "SeedRegulation.xml");
         }
     }
 

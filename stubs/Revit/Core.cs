@@ -128,7 +128,7 @@ namespace Autodesk.Revit.DB
         OST_RvtLinks = -2001352, OST_ImportObjectStyles = -2000200, OST_GenericModel = -2000151 - 1000,
     }
 
-    public class Category
+    public partial class Category
     {
         private static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
         {
@@ -244,7 +244,7 @@ namespace Autodesk.Revit.DB
 
     // ---------------------------------------------------------------- documents and transactions
 
-    public class Document
+    public partial class Document
     {
         private readonly Dictionary<int, Element> elements = new Dictionary<int, Element>();
         private int nextId = 1;

@@ -851,7 +851,7 @@ namespace PlaneDe_Rev
 
                     foreach (Autodesk.Revit.DB.Parameter para in l1.Parameters)
                     {
-                        if (para.Definition.Name == "模型ID集_BIMI")
+                        if (para.Definition.Name == "模型ID集_TORBELOR")
                         {
                             if (para.AsString() != null)
                             {
@@ -1120,7 +1120,7 @@ namespace PlaneDe_Rev
 
                     foreach (Autodesk.Revit.DB.Parameter para in l1.Parameters)
                     {
-                        if (para.Definition.Name == "模型ID集_BIMI")
+                        if (para.Definition.Name == "模型ID集_TORBELOR")
                         {
                             if (para.AsString() != null)
                             {

@@ -204,7 +204,7 @@ namespace PlaneDe_Rev
                                             {
                                                 try
                                                 {
-                                                    proR.Floor[flr].BeamComp[beamcmp].BeamSpanList[span].BeamSpanElement.GetParameters("关联楼板_BIMI").First().Set(proR.Floor[flr].BeamComp[beamcmp].BeamSpanList[span].LinkPlateUid);
+                                                    proR.Floor[flr].BeamComp[beamcmp].BeamSpanList[span].BeamSpanElement.GetParameters("关联楼板_TORBELOR").First().Set(proR.Floor[flr].BeamComp[beamcmp].BeamSpanList[span].LinkPlateUid);
                                                 }
                                                 catch { }
                                             }
@@ -231,7 +231,7 @@ namespace PlaneDe_Rev
                                             {
                                                 try
                                                 {
-                                                    proR.Floor[flr].Wall[comp].WallElement.GetParameters("关联楼板_BIMI").First().Set(proR.Floor[flr].Wall[comp].LinkPlateUid);
+                                                    proR.Floor[flr].Wall[comp].WallElement.GetParameters("关联楼板_TORBELOR").First().Set(proR.Floor[flr].Wall[comp].LinkPlateUid);
                                                 }
                                                 catch { }
                                             }
@@ -241,7 +241,7 @@ namespace PlaneDe_Rev
                                                 {
                                                     try
                                                     {
-                                                        proR.Floor[flr].Wall[comp].SimpWalls[simp].WallElement.GetParameters("关联楼板_BIMI").First().Set(proR.Floor[flr].Wall[comp].LinkPlateUid);
+                                                        proR.Floor[flr].Wall[comp].SimpWalls[simp].WallElement.GetParameters("关联楼板_TORBELOR").First().Set(proR.Floor[flr].Wall[comp].LinkPlateUid);
                                                     }
                                                     catch { }
                                                 }

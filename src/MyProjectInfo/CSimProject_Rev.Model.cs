@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using MyClass;
+
+namespace MyProjectInfo
+{
+    /// <summary>
+    /// 读取计算模型对应的Revit模型(构件由模型ID集_TORBELOR参数归属计算模型)
+    /// </summary>
+    public partial class CSimProject_Rev
+    {
+        /// <summary>
+        /// 获取楼层(计算模型的标高，按标高排序，0为底部标高)
+        /// </summary>
+        public void GetFloorInfo_Rev(Document doc)
+        {
+            List<Level> levels = new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>()
+                .Where(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString())).OrderBy(l => l.Elevation).ToList();
+            FloorNum_Rev = levels.Count - 1;
+            Floor_Rev = levels.Select(l => new CSimFloor_Rev { levelId_Rev = l.Id }).ToArray();
+        }
+
+        /// <summary>
+        /// 获取各楼层中属于指定计算模型的柱(GetColumnInfo_Rev的modelIdList分支)
+        /// </summary>
+        private void GetModelColumnInfo_Rev(Document doc, List<int> modelIdList)
+        {
+            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralColumns), modelIdList, true))
+            {
+                XYZ p = (e.Location is LocationPoint lp ? lp.Point : ((LocationCurve)e.Location).Curve.GetEndPoint(0)) * 304.8;
+                Add(ref f.Column_Rev, ref f.ColumnNum_Rev, new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = (FamilyInstance)e });
+            }
+        }
+
+        /// <summary>
+        /// 获取各楼层中属于指定计算模型的墙
+        /// </summary>
+        public void GetWallInfo_Rev(Document doc, List<int> modelIdList, int type, bool ifAll, string str)
+        {
+            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(Wall)), modelIdList, true))
+            {
+                Curve c = ((LocationCurve)e.Location).Curve;
+                Add(ref f.Wall_Rev, ref f.WallNum_Rev, new CSimWall_Rev { StPt = c.GetEndPoint(0) * 304.8, EndPt = c.GetEndPoint(1) * 304.8, WallElement = (Wall)e });
+            }
+        }
+
+        /// <summary>
+        /// 获取各楼层中属于指定计算模型的梁段
+        /// </summary>
+        public void GetBeamSpanInfo_Rev(Document doc, List<int> modelIdList)
+        {
+            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralFraming), modelIdList, false))
+            {
+                Curve c = ((LocationCurve)e.Location).Curve;
+                Add(ref f.BeamSpan_Rev, ref f.BeamSpanNum_Rev, new CSimBeamSpan_Rev { StPt = c.GetEndPoint(0) * 304.8, EndPt = c.GetEndPoint(1) * 304.8, BeamSpanElement = (FamilyInstance)e });
+            }
+        }
+
+        /// <summary>
+        /// 获取各楼层中属于指定计算模型的楼板
+        /// </summary>
+        public void GetPlateInfo_Rev(Document doc, int modelId)
+        {
+            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(Floor)), new List<int> { modelId }, false).ToList())
+            {
+                //临时删除楼板，得到其边线
+                ICollection<ElementId> ids;
+                using (Transaction trans = new Transaction(doc, "获取板边线"))
+                {
+                    trans.Start();
+                    ids = doc.Delete(e.Id);
+                    trans.RollBack();
+                }
+                CSimPlate_Rev plate = new CSimPlate_Rev { PlateElement = (Floor)e };
+                foreach (ModelCurve line in ids.Select(id => doc.GetElement(id)).OfType<ModelCurve>())
+                {
+                    XYZ st = line.GeometryCurve.GetEndPoint(0) * 304.8, end = line.GeometryCurve.GetEndPoint(1) * 304.8;
+                    plate.OutLineList.Add(new CMyLine { Stx = st.X, Sty = st.Y, Endx = end.X, Endy = end.Y });
+                }
+                Add(ref f.Plate_Rev, ref f.PlateNum_Rev, plate);
+            }
+        }
+
+        /// <summary>
+        /// 清除指定计算模型对应的标高及构件
+        /// </summary>
+        public void LevelClear(ExternalCommandData commandData, Document doc, int modelId)
+        {
+            //先切换到三维视图，标高上的平面视图随标高删除
+            View view3D = new FilteredElementCollector(doc).OfClass(typeof(View3D)).FirstOrDefault(v => v.Name == "{三维}") as View;
+            if (view3D != null)
+            {
+                commandData.Application.ActiveUIDocument.ActiveView = view3D;
+            }
+            List<ElementId> ids = new FilteredElementCollector(doc).OfClass(typeof(Level)).Where(l => IfInModel(l, new[] { modelId })).Select(l => l.Id).ToList();
+            using (Transaction trans = new Transaction(doc, "清除模型"))
+            {
+                trans.Start();
+                trans.SetFailureHandlingOptions(trans.GetFailureHandlingOptions().SetFailuresPreprocessor(new MyFailuresPreProcessor()));
+                doc.Delete(ids);
+                trans.Commit();
+            }
+        }
+
+        /// <summary>
+        /// 构件是否属于所列计算模型
+        /// </summary>
+        internal static bool IfInModel(Element e, IEnumerable<int> modelIdList)
+        {
+            string ids = e.LookupParameter("模型ID集_TORBELOR")?.AsString();
+            return ids != null && modelIdList.Any(id => ids.Contains(id.ToString()));
+        }
+
+        /// <summary>
+        /// 属于所列计算模型的构件及其楼层(柱、墙以底部标高定位，属上一层)
+        /// </summary>
+        private IEnumerable<(Element, CSimFloor_Rev)> ModelElements(FilteredElementCollector collector, List<int> modelIdList, bool ifVertical)
+        {
+            foreach (Element e in collector)
+            {
+                ElementId levelId = e.LevelId != ElementId.InvalidElementId ? e.LevelId : (e as FamilyInstance)?.Host?.Id;
+                int n = Array.FindIndex(Floor_Rev, f => f.levelId_Rev == levelId);
+                int j = ifVertical ? n + 1 : n;
+                if (n >= 0 && j <= FloorNum_Rev && IfInModel(e, modelIdList))
+                {
+                    yield return (e, Floor_Rev[j]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 加入从1开始编号的数组
+        /// </summary>
+        private static void Add<T>(ref T[] array, ref int num, T item)
+        {
+            num++;
+            Array.Resize(ref array, Math.Max(array.Length, num + 1));
+            array[num] = item;
+        }
+    }
+}
