@@ -195,7 +195,8 @@ namespace MyProjectInfo
         {
             if (modelIdList != null)
             {
-                throw new NotImplementedException("issue 7");
+                GetModelColumnInfo_Rev(doc, modelIdList);
+                return;
             }
             MyWinPro?.ProSet(60, true, "正在读取柱信息" + str + "......");
             CSimFloor_Rev floor = Floor_Rev[1];
@@ -209,46 +210,6 @@ namespace MyProjectInfo
                 XYZ p = ((LocationPoint)columns[i - 1].Location).Point * 304.8;
                 floor.Column_Rev[i] = new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = columns[i - 1] };
             }
-        }
-
-        /// <summary>
-        /// 获取各楼层中属于指定计算模型的墙
-        /// </summary>
-        public void GetWallInfo_Rev(Document doc, List<int> modelIdList, int type, bool ifAll, string str)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取楼层(标高)
-        /// </summary>
-        public void GetFloorInfo_Rev(Document doc)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取各楼层中属于指定计算模型的梁段
-        /// </summary>
-        public void GetBeamSpanInfo_Rev(Document doc, List<int> modelIdList)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 获取各楼层中属于指定计算模型的楼板
-        /// </summary>
-        public void GetPlateInfo_Rev(Document doc, int modelId)
-        {
-            throw new NotImplementedException("issue 7");
-        }
-
-        /// <summary>
-        /// 清除指定计算模型对应的标高及构件
-        /// </summary>
-        public void LevelClear(ExternalCommandData commandData, Document doc, int modelId)
-        {
-            throw new NotImplementedException("issue 7");
         }
 
         /// <summary>
