@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using MyClass;
+using MyFunction;
+using MyMath;
 using MyProjectInfo;
 
 namespace PlaneDe_Rev
@@ -35,9 +41,132 @@ namespace PlaneDe_Rev
             doc = Doc;
         }
 
+        /// <summary>
+        /// 匹配CAD标记(云线注释)
+        /// </summary>
+        private const string Tag = "匹配CAD标记";
+
         public void Execute(UIApplication app)
         {
-            throw new NotImplementedException("issue 6");
+            UIDocument uidoc = app.ActiveUIDocument;
+            try
+            {
+                switch (OperaType)
+                {
+                    case 1:
+                        Function.LinkCAD(commandData, boxStr.Str4);
+                        break;
+                    case 2:
+                        ImportInstance cad = GetCADLink();
+                        if (cad == null) break;
+                        XYZ p1 = uidoc.Selection.PickObject(ObjectType.PointOnElement, "请选择CAD链接上的点[Esc退出]").GlobalPoint;
+                        XYZ p2 = uidoc.Selection.PickPoint("请选择模型中对应的点[Esc退出]");
+                        using (Transaction trans = new Transaction(doc, "对齐CAD"))
+                        {
+                            trans.Start();
+                            ElementTransformUtils.MoveElement(doc, cad.Id, p2 - p1);
+                            trans.Commit();
+                        }
+                        break;
+                    case 3:
+                    case 4:
+                    case 5:
+                        Reference refer = uidoc.Selection.PickObject(ObjectType.PointOnElement, "请选择CAD链接中的线[Esc退出]");
+                        GraphicsStyle gs = doc.GetElement(doc.GetElement(refer).GetGeometryObjectFromReference(refer).GraphicsStyleId) as GraphicsStyle;
+                        if (gs == null) break;
+                        if (OperaType == 3) boxStr.Str1 = gs.GraphicsStyleCategory.Name;
+                        else if (OperaType == 4) boxStr.Str2 = gs.GraphicsStyleCategory.Name;
+                        else boxStr.Str3 = gs.GraphicsStyleCategory.Name;
+                        break;
+                    case 6:
+                        PubMathMethod.DeleteColud(doc, Tag);
+                        break;
+                    case 7:
+                        AutoMatch();
+                        break;
+                }
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException) { }
+            finally
+            {
+                OperaType = 0;
+            }
+        }
+
+        /// <summary>
+        /// 当前视图中Str4的CAD链接(无则提示)
+        /// </summary>
+        private ImportInstance GetCADLink()
+        {
+            ImportInstance cad = Function.GetActiveViewCADLinks(doc).FirstOrDefault(l => l.path == boxStr.Str4).inst;
+            if (cad == null) System.Windows.Forms.MessageBox.Show("当前视图中未找到该CAD链接，请先链接CAD！");
+            return cad;
+        }
+
+        /// <summary>
+        /// 自动匹配：当前楼层无对应CAD线的墙、梁绘制标记
+        /// </summary>
+        private void AutoMatch()
+        {
+            ImportInstance cad = GetCADLink();
+            if (cad == null) return;
+            //匹配图层上的CAD直线(mm)
+            string[] layers = { boxStr.Str1, boxStr.Str2, boxStr.Str3 };
+            List<CMyLine> cadLines = new List<CMyLine>();
+            foreach (GeometryInstance gIns in cad.get_Geometry(new Options()).OfType<GeometryInstance>())
+            {
+                foreach (Line line in gIns.SymbolGeometry.OfType<Line>())
+                {
+                    GraphicsStyle gs = doc.GetElement(line.GraphicsStyleId) as GraphicsStyle;
+                    if (gs != null && layers.Any(l => !string.IsNullOrEmpty(l) && l == gs.GraphicsStyleCategory.Name))
+                    {
+                        cadLines.Add(ToMyLine(gIns.Transform.OfPoint(line.GetEndPoint(0)) * 304.8, gIns.Transform.OfPoint(line.GetEndPoint(1)) * 304.8));
+                    }
+                }
+            }
+            //当前楼层的墙及梁
+            CSimProject_Rev project = new CSimProject_Rev(commandData);
+            project.GetActiveFloorInfo_Rev(doc);
+            project.GetWallInfo_Rev(doc);
+            CSimFloor_Rev floor = project.Floor_Rev[1];
+            List<(string, CMyLine)> members = new List<(string, CMyLine)>();
+            for (int i = 1; i <= floor.WallNum_Rev; i++)
+            {
+                members.Add(("墙", ToMyLine(floor.Wall_Rev[i].StPt, floor.Wall_Rev[i].EndPt)));
+            }
+            foreach (FamilyInstance beam in new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralFraming).OfClass(typeof(FamilyInstance)))
+            {
+                if ((beam.Host?.Id == floor.levelId_Rev || beam.LevelId == floor.levelId_Rev) && (beam.Location as LocationCurve)?.Curve is Line line)
+                {
+                    members.Add(("梁", ToMyLine(line.GetEndPoint(0) * 304.8, line.GetEndPoint(1) * 304.8)));
+                }
+            }
+            double sin = Math.Sin(maxAng * Math.PI / 180);
+            foreach (var (type, m) in members)
+            {
+                if (!cadLines.Any(c => MathCal.IfParallel(m, c, sin) && MathCal.CalDist(m, c, sin) <= maxDist && IfOverlap(m, c)))
+                {
+                    XYZ mid = new XYZ((m.Stx + m.Endx) / 2 / 304.8, (m.Sty + m.Endy) / 2 / 304.8, 0);
+                    project.ImportErrorInfo.Add(new ErrorOrWarningInfo("匹配CAD", type + "未找到匹配的CAD线", mid, doc.ActiveView, 1000 / 304.8));
+                }
+            }
+            PubMathMethod.DeleteColud(doc, Tag);
+            project.ShowImportErrorInfo(doc, "匹配CAD差异列表", Function.GetWindowRectangle(commandData), Tag);
+        }
+
+        private static CMyLine ToMyLine(XYZ st, XYZ end)
+        {
+            return new CMyLine { Stx = st.X, Sty = st.Y, Endx = end.X, Endy = end.Y };
+        }
+
+        /// <summary>
+        /// CAD线在构件方向上的投影与构件有重叠
+        /// </summary>
+        private static bool IfOverlap(CMyLine m, CMyLine c)
+        {
+            double len = m.GetLineLong(), dx = (m.Endx - m.Stx) / len, dy = (m.Endy - m.Sty) / len;
+            double t1 = (c.Stx - m.Stx) * dx + (c.Sty - m.Sty) * dy, t2 = (c.Endx - m.Stx) * dx + (c.Endy - m.Sty) * dy;
+            return Math.Max(t1, t2) > 0 && Math.Min(t1, t2) < len;
         }
 
         public string GetName()

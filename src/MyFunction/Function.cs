@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -217,7 +218,19 @@ namespace MyFunction
         /// </summary>
         public static string GetActiveViewCADLinkPath(Document doc)
         {
-            throw new NotImplementedException("issue 6");
+            return GetActiveViewCADLinks(doc).Select(l => l.path).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 当前视图中的CAD链接及其文件路径
+        /// </summary>
+        public static IEnumerable<(ImportInstance inst, string path)> GetActiveViewCADLinks(Document doc)
+        {
+            foreach (ImportInstance inst in new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(ImportInstance)))
+            {
+                CADLinkType linkType = doc.GetElement(inst.GetTypeId()) as CADLinkType;
+                yield return (inst, ModelPathUtils.ConvertModelPathToUserVisiblePath(linkType.GetExternalFileReference().GetAbsolutePath()));
+            }
         }
 
         /// <summary>
