@@ -150,7 +150,6 @@ namespace PlaneDe_Rev
                     project.ImportErrorInfo.Add(new ErrorOrWarningInfo("匹配CAD", type + "未找到匹配的CAD线", mid, doc.ActiveView, 1000 / 304.8));
                 }
             }
-            PubMathMethod.DeleteColud(doc, Tag);
             project.ShowImportErrorInfo(doc, "匹配CAD差异列表", Function.GetWindowRectangle(commandData), Tag);
         }
 
