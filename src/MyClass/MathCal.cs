@@ -85,7 +85,9 @@ namespace MyMath
         /// </summary>
         public static double GetAngDist_90(CMyLine line1, CMyLine line2)
         {
-            throw new NotImplementedException("issue 8");
+            //夹角(度，0~180)
+            double ang = Math.Abs(Math.Atan2(line1.Endy - line1.Sty, line1.Endx - line1.Stx) - Math.Atan2(line2.Endy - line2.Sty, line2.Endx - line2.Stx)) * 180 / Math.PI % 180;
+            return Math.Abs(90 - ang);
         }
     }
 }

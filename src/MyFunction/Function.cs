@@ -266,7 +266,39 @@ namespace MyFunction
         /// </summary>
         public static void CreatShareParameters(ExternalCommandData commandData, Document doc)
         {
-            throw new NotImplementedException("issue 8");
+            Autodesk.Revit.ApplicationServices.Application app = commandData.Application.Application;
+            string file = Path.Combine(GetBIMIPath(commandData), "SharedParameters.txt");
+            if (!File.Exists(file))
+            {
+                File.WriteAllText(file, "");
+            }
+            app.SharedParametersFilename = file;
+            DefinitionFile definitionFile = app.OpenSharedParameterFile();
+            DefinitionGroup group = definitionFile.Groups.get_Item("TORBELOR") ?? definitionFile.Groups.Create("TORBELOR");
+            //参数及其类别：模型ID集(标高及构件)、关联楼板(梁、墙)、起点/终点连接(梁)
+            BuiltInCategory beam = BuiltInCategory.OST_StructuralFraming, wall = BuiltInCategory.OST_Walls;
+            var paras = new[]
+            {
+                ("模型ID集_TORBELOR", new[] { BuiltInCategory.OST_Levels, BuiltInCategory.OST_StructuralColumns, wall, beam, BuiltInCategory.OST_Floors }),
+                ("关联楼板_TORBELOR", new[] { beam, wall }),
+                ("起点连接_TORBELOR", new[] { beam }),
+                ("终点连接_TORBELOR", new[] { beam }),
+            };
+            using (Transaction trans = new Transaction(doc, "创建共享参数"))
+            {
+                trans.Start();
+                foreach (var (name, categories) in paras)
+                {
+                    CategorySet set = new CategorySet();
+                    foreach (BuiltInCategory c in categories)
+                    {
+                        set.Insert(doc.Settings.Categories.get_Item(c));
+                    }
+                    Definition definition = group.Definitions.get_Item(name) ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(name, ParameterType.Text));
+                    doc.ParameterBindings.Insert(definition, new InstanceBinding(set));
+                }
+                trans.Commit();
+            }
         }
 
         /// <summary>
@@ -274,7 +306,7 @@ namespace MyFunction
         /// </summary>
         public static void ClearPKPMErrorTxt(string softPath)
         {
-            throw new NotImplementedException("issue 8");
+            File.Delete(Path.Combine(softPath, "PKPMError.txt"));
         }
     }
 
@@ -288,7 +320,22 @@ namespace MyFunction
         /// </summary>
         public static void MouseMidDoubleClick(Rectangle rect, int wait)
         {
-            throw new NotImplementedException("issue 8");
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return;
+            }
+            System.Threading.Thread.Sleep(wait);
+            SetCursorPos((rect.Left + rect.Right) / 2, (rect.Top + rect.Bottom) / 2);
+            for (int i = 0; i < 2; i++)
+            {
+                mouse_event(0x20, 0, 0, 0, 0);//中键按下
+                mouse_event(0x40, 0, 0, 0, 0);//中键抬起
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool SetCursorPos(int x, int y);
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern void mouse_event(int flags, int dx, int dy, int data, int extraInfo);
     }
 }

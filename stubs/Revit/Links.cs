@@ -168,7 +168,7 @@ namespace Autodesk.Revit.ApplicationServices
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class Application
+    public partial class Application
     {
         private readonly Dictionary<string, object> linkedFiles = new Dictionary<string, object>();
         private readonly Dictionary<string, Dictionary<string, StorageType>> familyParameters = new Dictionary<string, Dictionary<string, StorageType>>();

@@ -1,11 +1,13 @@
 // Stand-in for TORBELOR's calculation-model engine (the PKPM / YJK / ETABS / SIM readers and the
 // model-merge algorithms), outside this repository: the members of CSimProject_Rev that load and rework
-// a calculation model, its data classes, and the floor-height table.
+// a calculation model, its data classes, and the floor-height table. What needs the calculation model's
+// data throws NotSupportedException (Engine.Missing); what the data classes hold is computed.
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyClass;
+using MyDataInterface;
 
 namespace MyProjectInfo
 {
@@ -17,38 +19,38 @@ namespace MyProjectInfo
         public CSimNode[] Node = new CSimNode[1];
         public CSimBeamSection[] BeamSection = new CSimBeamSection[1];
 
-        public void DataLoading_Rev(string proPath, PLANE001001 plane001001, CSimModelRelateInfo modelRelate, string modelType) { throw new NotImplementedException("issue 8"); }
-        public void WallEleMerge_Rev() { throw new NotImplementedException("issue 8"); }
-        public void PackageBeamData_Rev(PLANE001001 plane001001, CSimBeamSection[] beamSection) { throw new NotImplementedException("issue 8"); }
-        public void CorClomunAng() { throw new NotImplementedException("issue 8"); }
-        public void AngCorrect(string revitModelPath, string revitProName, bool ifCorrect) { throw new NotImplementedException("issue 8"); }
-        public void CorWallandBeam(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void CorrectWallElePosi_Rev() { throw new NotImplementedException("issue 8"); }
-        public void LevelMerge(Document doc) { throw new NotImplementedException("issue 8"); }
-        public void GetRigid(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void CreateColumnTypes_Rev(Document doc) { throw new NotImplementedException("issue 8"); }
-        public void CreateWallTypes_Rev(Document doc) { throw new NotImplementedException("issue 8"); }
-        public void CreateBeamTypes_Rev(Document doc) { throw new NotImplementedException("issue 8"); }
-        public void CreatePlateTypes_Rev(Document doc) { throw new NotImplementedException("issue 8"); }
-        public void CorSteelBeamL(PLANE001001 plane001001, CSimBeamSection[] beamSection) { throw new NotImplementedException("issue 8"); }
-        public void DifferWall(Document doc, int height) { throw new NotImplementedException("issue 8"); }
-        public void CorWallandBeamJd(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void CorBeamAndWallEle(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void ModifyPlate(Document doc, PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void GetBeamSpanLinkPlate(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void GetWallLinkPlate(PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void MemberMerge1(ExternalCommandData commandData, Document doc, UIDocument uidoc, PLANE001001 plane001001, CSimModelRelateInfo modelRelate, CMyRectangle rectangle, bool creatOrTag) { throw new NotImplementedException("issue 8"); }
-        public void CreateColumn_Rev(Document doc, int floor, int num) { throw new NotImplementedException("issue 8"); }
-        public void CreateWall_Rev(Document doc, int floor, int num) { throw new NotImplementedException("issue 8"); }
-        public void CreateBeam_Rev(Document doc, int floor, int comp, int span, bool ifTwoSide) { throw new NotImplementedException("issue 8"); }
-        public void CreateBeam_Rev(Document doc, int floor, int num) { throw new NotImplementedException("issue 8"); }
-        public void CreatePlate_Rev(Document doc, int floor, int num) { throw new NotImplementedException("issue 8"); }
-        public void Exchange_Rev(Document doc, PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void EnclosePlate(Document doc, PLANE001001 plane001001, CSimModelRelateInfo modelRelate) { throw new NotImplementedException("issue 8"); }
-        public void DrawWallHoleSign(Document doc, PLANE001001 plane001001) { throw new NotImplementedException("issue 8"); }
-        public void CreateWallSimp(Document doc, int floor, int num, FamilySymbol symbol) { throw new NotImplementedException("issue 8"); }
-        public void CreateBeamSimp(Document doc, int floor, int comp, int span, FamilySymbol symbol) { throw new NotImplementedException("issue 8"); }
-        public void CreateColumnSimp(Document doc, int floor, int num, FamilySymbol symbol) { throw new NotImplementedException("issue 8"); }
+        public void DataLoading_Rev(string proPath, PLANE001001 plane001001, CSimModelRelateInfo modelRelate, string modelType) { throw Engine.Missing(); }
+        public void WallEleMerge_Rev() { throw Engine.Missing(); }
+        public void PackageBeamData_Rev(PLANE001001 plane001001, CSimBeamSection[] beamSection) { throw Engine.Missing(); }
+        public void CorClomunAng() { throw Engine.Missing(); }
+        public void AngCorrect(string revitModelPath, string revitProName, bool ifCorrect) { throw Engine.Missing(); }
+        public void CorWallandBeam(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void CorrectWallElePosi_Rev() { throw Engine.Missing(); }
+        public void LevelMerge(Document doc) { throw Engine.Missing(); }
+        public void GetRigid(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void CreateColumnTypes_Rev(Document doc) { throw Engine.Missing(); }
+        public void CreateWallTypes_Rev(Document doc) { throw Engine.Missing(); }
+        public void CreateBeamTypes_Rev(Document doc) { throw Engine.Missing(); }
+        public void CreatePlateTypes_Rev(Document doc) { throw Engine.Missing(); }
+        public void CorSteelBeamL(PLANE001001 plane001001, CSimBeamSection[] beamSection) { throw Engine.Missing(); }
+        public void DifferWall(Document doc, int height) { throw Engine.Missing(); }
+        public void CorWallandBeamJd(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void CorBeamAndWallEle(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void ModifyPlate(Document doc, PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void GetBeamSpanLinkPlate(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void GetWallLinkPlate(PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void MemberMerge1(ExternalCommandData commandData, Document doc, UIDocument uidoc, PLANE001001 plane001001, CSimModelRelateInfo modelRelate, CMyRectangle rectangle, bool creatOrTag) { throw Engine.Missing(); }
+        public void CreateColumn_Rev(Document doc, int floor, int num) { throw Engine.Missing(); }
+        public void CreateWall_Rev(Document doc, int floor, int num) { throw Engine.Missing(); }
+        public void CreateBeam_Rev(Document doc, int floor, int comp, int span, bool ifTwoSide) { throw Engine.Missing(); }
+        public void CreateBeam_Rev(Document doc, int floor, int num) { throw Engine.Missing(); }
+        public void CreatePlate_Rev(Document doc, int floor, int num) { throw Engine.Missing(); }
+        public void Exchange_Rev(Document doc, PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void EnclosePlate(Document doc, PLANE001001 plane001001, CSimModelRelateInfo modelRelate) { throw Engine.Missing(); }
+        public void DrawWallHoleSign(Document doc, PLANE001001 plane001001) { throw Engine.Missing(); }
+        public void CreateWallSimp(Document doc, int floor, int num, FamilySymbol symbol) { throw Engine.Missing(); }
+        public void CreateBeamSimp(Document doc, int floor, int comp, int span, FamilySymbol symbol) { throw Engine.Missing(); }
+        public void CreateColumnSimp(Document doc, int floor, int num, FamilySymbol symbol) { throw Engine.Missing(); }
     }
 
     public class CSimFloor
@@ -76,7 +78,10 @@ namespace MyProjectInfo
         public string LinkPlateUid;
         public Wall WallElement;
         public List<CSimWall> SimpWalls = new List<CSimWall>();
-        public CMyLine GetLine() { throw new NotImplementedException("issue 8"); }
+        public CMyLine GetLine()
+        {
+            return new CMyLine { Stx = Stx, Sty = Sty, Endx = Endx, Endy = Endy };
+        }
     }
 
     public class CSimColumn
@@ -121,7 +126,7 @@ namespace MyProjectInfo
     {
         public bool CanbeCreate;
         public PlatePoint CenterP;
-        public void GetCenterP1() { throw new NotImplementedException("issue 8"); }
+        public void GetCenterP1() { throw Engine.Missing(); }
     }
 
     public class CSimNode
@@ -139,7 +144,7 @@ namespace MyProjectInfo
     /// </summary>
     public class CSimTotalFloorHeight
     {
-        public void CreateFloorTable(Document doc, View view, string softPath, double rowHeight, double columnWidth, double startFloor, string tableName, double scale, XYZ insertPoint) { throw new NotImplementedException("issue 8"); }
+        public void CreateFloorTable(Document doc, View view, string softPath, double rowHeight, double columnWidth, double startFloor, string tableName, double scale, XYZ insertPoint) { throw Engine.Missing(); }
     }
 }
 
@@ -152,6 +157,6 @@ namespace MyFunction
         /// <summary>
         /// 由计算模型汇总各层层高
         /// </summary>
-        public static CSimTotalFloorHeight GetFloorHeight(CSimProject_Rev project, bool a, bool b, bool c, bool d) { throw new NotImplementedException("issue 8"); }
+        public static CSimTotalFloorHeight GetFloorHeight(CSimProject_Rev project, bool a, bool b, bool c, bool d) { throw Engine.Missing(); }
     }
 }

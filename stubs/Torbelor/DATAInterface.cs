@@ -1,6 +1,8 @@
 // Stand-in for TORBELOR's licence server and calculation-data interface (MyDataInterface, CalFunction),
-// modules outside this repository.
+// modules outside this repository. The licence server always refuses (10001); what needs the calculation
+// engine throws NotSupportedException (Engine.Missing).
 using System;
+using System.Runtime.CompilerServices;
 using MyProjectInfo;
 
 namespace MyDataInterface
@@ -22,7 +24,7 @@ namespace MyDataInterface
         /// </summary>
         public static int Main(CSimModelRelateInfo modelRelate, string proPath, string softPath)
         {
-            throw new NotImplementedException("issue 8");
+            return Refused;
         }
 
         /// <summary>
@@ -30,7 +32,7 @@ namespace MyDataInterface
         /// </summary>
         public static int CheckYjk(CSimModelRelateInfo modelRelate)
         {
-            throw new NotImplementedException("issue 8");
+            return Refused;
         }
 
         /// <summary>
@@ -38,7 +40,21 @@ namespace MyDataInterface
         /// </summary>
         public static int GetFloorNum(CSimModelRelateInfo modelRelate)
         {
-            throw new NotImplementedException("issue 8");
+            throw Engine.Missing();
+        }
+
+        //授权服务器不在此处：一律拒绝
+        private const int Refused = 10001;
+    }
+
+    /// <summary>
+    /// 计算模型引擎不在此处
+    /// </summary>
+    internal static class Engine
+    {
+        internal static NotSupportedException Missing([CallerMemberName] string member = null)
+        {
+            return new NotSupportedException("计算模型引擎(TORBELOR)不在此处：" + member);
         }
     }
 }
@@ -54,7 +70,7 @@ namespace CalFunction
         /// </summary>
         public static void CreatSIMFile(string modelPath, string proPath, CalSoft soft, CalInf inf)
         {
-            throw new NotImplementedException("issue 8");
+            throw Engine.Missing();
         }
     }
 }

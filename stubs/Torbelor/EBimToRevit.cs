@@ -1,7 +1,9 @@
-// Stand-in for TORBELOR's EasyBIM module (EBimToRevit), outside this repository.
-using System;
+// Stand-in for TORBELOR's EasyBIM module (EBimToRevit), outside this repository: the EasyBIM reader is not
+// here (NotSupportedException); Function2.ifmodelexist reads the document.
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using MyDataInterface;
 using MyProjectInfo;
 using MyWindows;
 
@@ -14,7 +16,7 @@ namespace EBimToRevit
         /// </summary>
         public void Execute(ExternalCommandData commandData, Document doc, TheWindows winPro, string modelPath, PLANE001001 plane001001, PLANE002001 plane002001, UIDocument uidoc)
         {
-            throw new NotImplementedException("issue 8");
+            throw Engine.Missing("EasyBIM");
         }
 
         /// <summary>
@@ -22,7 +24,7 @@ namespace EBimToRevit
         /// </summary>
         public void Renew(ExternalCommandData commandData, Document doc, TheWindows winPro, string modelPath, PLANE001001 plane001001, PLANE002001 plane002001, UIDocument uidoc)
         {
-            throw new NotImplementedException("issue 8");
+            throw Engine.Missing("EasyBIM");
         }
     }
 
@@ -33,7 +35,8 @@ namespace EBimToRevit
         /// </summary>
         public static bool ifmodelexist(Document doc)
         {
-            throw new NotImplementedException("issue 8");
+            //有标高带模型ID集即已由计算模型创建
+            return new FilteredElementCollector(doc).OfClass(typeof(Level)).Any(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString()));
         }
     }
 }
