@@ -17,10 +17,18 @@ namespace MyProjectInfo
         /// </summary>
         public void GetFloorInfo_Rev(Document doc)
         {
-            List<Level> levels = new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>()
-                .Where(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString())).OrderBy(l => l.Elevation).ToList();
+            List<Level> levels = GetModelLevels(doc);
             FloorNum_Rev = levels.Count - 1;
             Floor_Rev = levels.Select(l => new CSimFloor_Rev { levelId_Rev = l.Id }).ToArray();
+        }
+
+        /// <summary>
+        /// 带模型ID集的标高(由计算模型创建)，按标高排序
+        /// </summary>
+        internal static List<Level> GetModelLevels(Document doc)
+        {
+            return new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>()
+                .Where(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString())).OrderBy(l => l.Elevation).ToList();
         }
 
         /// <summary>
@@ -30,8 +38,7 @@ namespace MyProjectInfo
         {
             foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralColumns), modelIdList, true))
             {
-                XYZ p = (e.Location is LocationPoint lp ? lp.Point : ((LocationCurve)e.Location).Curve.GetEndPoint(0)) * 304.8;
-                Add(ref f.Column_Rev, ref f.ColumnNum_Rev, new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = (FamilyInstance)e });
+                AddColumn(f, (FamilyInstance)e);
             }
         }
 
@@ -42,8 +49,7 @@ namespace MyProjectInfo
         {
             foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(Wall)), modelIdList, true))
             {
-                Curve c = ((LocationCurve)e.Location).Curve;
-                Add(ref f.Wall_Rev, ref f.WallNum_Rev, new CSimWall_Rev { StPt = c.GetEndPoint(0) * 304.8, EndPt = c.GetEndPoint(1) * 304.8, WallElement = (Wall)e });
+                AddWall(f, (Wall)e);
             }
         }
 
@@ -129,6 +135,24 @@ namespace MyProjectInfo
                     yield return (e, Floor_Rev[j]);
                 }
             }
+        }
+
+        /// <summary>
+        /// 楼层中加入柱(底部点，mm)
+        /// </summary>
+        private static void AddColumn(CSimFloor_Rev f, FamilyInstance column)
+        {
+            XYZ p = (column.Location is LocationPoint lp ? lp.Point : ((LocationCurve)column.Location).Curve.GetEndPoint(0)) * 304.8;
+            Add(ref f.Column_Rev, ref f.ColumnNum_Rev, new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = column });
+        }
+
+        /// <summary>
+        /// 楼层中加入墙(定位线，mm)
+        /// </summary>
+        private static void AddWall(CSimFloor_Rev f, Wall wall)
+        {
+            Curve c = ((LocationCurve)wall.Location).Curve;
+            Add(ref f.Wall_Rev, ref f.WallNum_Rev, new CSimWall_Rev { StPt = c.GetEndPoint(0) * 304.8, EndPt = c.GetEndPoint(1) * 304.8, WallElement = wall });
         }
 
         /// <summary>

@@ -177,14 +177,11 @@ namespace MyProjectInfo
             MyWinPro?.ProSet(30, true, "正在读取墙信息......");
             CSimFloor_Rev floor = Floor_Rev[1];
             //只取直墙
-            List<Wall> walls = new FilteredElementCollector(doc).OfClass(typeof(Wall)).Cast<Wall>()
-                .Where(w => w.LevelId == floor.levelId_Rev && (w.Location as LocationCurve)?.Curve is Line).ToList();
-            floor.WallNum_Rev = walls.Count;
-            floor.Wall_Rev = new CSimWall_Rev[walls.Count + 1];
-            for (int i = 1; i <= walls.Count; i++)
+            floor.WallNum_Rev = 0;
+            foreach (Wall wall in new FilteredElementCollector(doc).OfClass(typeof(Wall)).Cast<Wall>()
+                .Where(w => w.LevelId == floor.levelId_Rev && (w.Location as LocationCurve)?.Curve is Line))
             {
-                Curve curve = ((LocationCurve)walls[i - 1].Location).Curve;
-                floor.Wall_Rev[i] = new CSimWall_Rev { StPt = curve.GetEndPoint(0) * 304.8, EndPt = curve.GetEndPoint(1) * 304.8, WallElement = walls[i - 1] };
+                AddWall(floor, wall);
             }
         }
 
@@ -201,14 +198,11 @@ namespace MyProjectInfo
             MyWinPro?.ProSet(60, true, "正在读取柱信息" + str + "......");
             CSimFloor_Rev floor = Floor_Rev[1];
             //只取直柱
-            List<FamilyInstance> columns = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralColumns).OfClass(typeof(FamilyInstance))
-                .Cast<FamilyInstance>().Where(c => c.LevelId == floor.levelId_Rev && c.Location is LocationPoint).ToList();
-            floor.ColumnNum_Rev = columns.Count;
-            floor.Column_Rev = new CSimColumn_Rev[columns.Count + 1];
-            for (int i = 1; i <= columns.Count; i++)
+            floor.ColumnNum_Rev = 0;
+            foreach (FamilyInstance column in new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralColumns).OfClass(typeof(FamilyInstance))
+                .Cast<FamilyInstance>().Where(c => c.LevelId == floor.levelId_Rev && c.Location is LocationPoint))
             {
-                XYZ p = ((LocationPoint)columns[i - 1].Location).Point * 304.8;
-                floor.Column_Rev[i] = new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = columns[i - 1] };
+                AddColumn(floor, column);
             }
         }
 

@@ -69,6 +69,7 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
         public bool HasValue => value != null;
+        internal object Value => value;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : 0;
         public string AsString() => value as string;

@@ -1,6 +1,5 @@
 // Stand-in for TORBELOR's EasyBIM module (EBimToRevit), outside this repository: the EasyBIM reader is not
 // here (NotSupportedException); Function2.ifmodelexist reads the document.
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyDataInterface;
@@ -36,7 +35,7 @@ namespace EBimToRevit
         public static bool ifmodelexist(Document doc)
         {
             //有标高带模型ID集即已由计算模型创建
-            return new FilteredElementCollector(doc).OfClass(typeof(Level)).Any(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString()));
+            return CSimProject_Rev.GetModelLevels(doc).Count > 0;
         }
     }
 }
