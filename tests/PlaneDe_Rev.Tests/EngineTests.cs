@@ -35,8 +35,7 @@ namespace PlaneDe_Rev.Tests
                 relate.ModelRelate.Add(new CSimModelRelateInfo { ModelId = 1, ModelPath = folder, ModelType = type, IfActiv = true });
                 relate.ModeFloorName.Add(new CSimModelRelateFloorInfo { FloorNum = 1, IfChoose = true });
                 relate.SaveModelRelateData();
-                Assert.Equal(Result.Cancelled, RunClosingMessageBoxes("ModelUpdate", out int shown));
-                Assert.Equal(1, shown);
+                Assert.Equal(1, ClosingMessageBoxes(() => Assert.Equal(Result.Cancelled, Run("ModelUpdate"))));
                 Assert.Empty(System.Windows.Forms.Application.OpenForms);
             }
             Assert.Equal(before, new FilteredElementCollector(Doc).ToElementIds());
@@ -82,20 +81,5 @@ namespace PlaneDe_Rev.Tests
         }
 
         private static CMyLine L(double x1, double y1, double x2, double y2) => new CMyLine { Stx = x1, Sty = y1, Endx = x2, Endy = y2 };
-
-        private Result RunClosingMessageBoxes(string command, out int shown)
-        {
-            HashSet<Form> boxes = new HashSet<Form>();
-            using (new System.Threading.Timer(_ =>
-            {
-                foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    if (boxes.Add(f)) f.BeginInvoke(new Action(f.Close));
-            }, null, 300, 300))
-            {
-                Result result = Run(command);
-                shown = boxes.Count;
-                return result;
-            }
-        }
     }
 }

@@ -33,7 +33,7 @@ namespace PlaneDe_Rev.Tests
                 Doc.Create.NewFamilyInstance(P(5000, 5000), col, StructuralType.Column).LevelId = l2;
             });
 
-            using (CloseMessageBoxes()) Assert.Equal(Result.Succeeded, Run("CreateAxis"));
+            ClosingMessageBoxes(() => Assert.Equal(Result.Succeeded, Run("CreateAxis")));
 
             Dictionary<string, Curve> grids = new FilteredElementCollector(Doc).OfClass(typeof(Grid)).Cast<Grid>().ToDictionary(g => g.Name, g => g.Curve);
             Assert.Equal(new[] { "1", "2", "3", "A", "B", "C" }, grids.Keys.OrderBy(n => n));
@@ -135,7 +135,7 @@ namespace PlaneDe_Rev.Tests
             Assert.Equal(Doc.ActiveView.Id, inst.ViewId);
             Assert.False(inst.Pinned);
 
-            using (CloseMessageBoxes()) MyFunction.Function.ReMoveCAD(CommandData, path);
+            ClosingMessageBoxes(() => MyFunction.Function.ReMoveCAD(CommandData, path));
             Assert.Empty(new FilteredElementCollector(Doc).OfClass(typeof(ImportInstance)));
             Assert.Empty(new FilteredElementCollector(Doc).OfClass(typeof(CADLinkType)));
         }
@@ -147,11 +147,5 @@ namespace PlaneDe_Rev.Tests
             Grid g = c is Arc arc ? Grid.Create(d, arc) : Grid.Create(d, (Line)c);
             g.Name = name;
         }
-
-        /// <summary>Closes the message boxes the code shows (Mono keeps them in Application.OpenForms).</summary>
-        private static IDisposable CloseMessageBoxes() => new System.Threading.Timer(_ =>
-        {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) f.BeginInvoke(new Action(f.Close));
-        }, null, 300, 300);
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RevitHost;
@@ -32,6 +35,21 @@ namespace PlaneDe_Rev.Tests
                 change();
                 t.Commit();
             }
+        }
+
+        /// <summary>Runs the code while a timer closes the message boxes it shows (Mono keeps them in Application.OpenForms); returns how many it showed.</summary>
+        protected static int ClosingMessageBoxes(Action run)
+        {
+            HashSet<Form> boxes = new HashSet<Form>();
+            using (new System.Threading.Timer(_ =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    if (boxes.Add(f)) f.BeginInvoke(new Action(f.Close));
+            }, null, 100, 100))
+            {
+                run();
+            }
+            return boxes.Count;
         }
 
         public void Dispose() => Host.Shutdown();

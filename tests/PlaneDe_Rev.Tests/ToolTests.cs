@@ -41,29 +41,10 @@ namespace PlaneDe_Rev.Tests
                 e.AddParameter("B", StorageType.Double, 1.0);
                 e.AddParameter("H1", StorageType.Double, 2.0);
             });
-            Assert.Equal(Result.Failed, RunClosingMessageBoxes("tttttttttt", out int shown));
-            Assert.Equal(1, shown);
+            Assert.Equal(1, ClosingMessageBoxes(() => Assert.Equal(Result.Failed, Run("tttttttttt"))));
 
             Host.UIApp.ActiveUIDocument.Selection.SetElementIds(new[] { e.Id });
-            Assert.Equal(Result.Succeeded, RunClosingMessageBoxes("tttttttttt", out shown));
-            Assert.Equal(0, shown);
-        }
-
-        private Result RunClosingMessageBoxes(string command, out int shown)
-        {
-            var shownForms = new System.Collections.Generic.HashSet<System.Windows.Forms.Form>();
-            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
-            {
-                timer.Tick += (s, a) =>
-                {
-                    foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
-                        if (shownForms.Add(f)) f.BeginInvoke(new Action(f.Close));
-                };
-                timer.Start();
-                Result r = Run(command);
-                shown = shownForms.Count;
-                return r;
-            }
+            Assert.Equal(0, ClosingMessageBoxes(() => Assert.Equal(Result.Succeeded, Run("tttttttttt"))));
         }
 
         [Fact]
