@@ -340,7 +340,7 @@ namespace MyProjectInfo
         public ObservableCollection<CSimTextTypeInfo> TextTypeList = new ObservableCollection<CSimTextTypeInfo>();
 
         /// <summary>
-        /// 读取文字样式(每行: 字体\t字高mm\t宽度系数)；无文件时取当前文档的文字类型
+        /// 读取文字样式(每行: 字体\t字高mm\t宽度系数\t原字体\t原字高mm\t原宽度系数)；无文件时取当前文档的文字类型
         /// </summary>
         public void LoadData(ExternalCommandData commandData)
         {
@@ -359,12 +359,13 @@ namespace MyProjectInfo
 
         private void Add(string[] s)
         {
-            TextTypeList.Add(new CSimTextTypeInfo { TextType = s[0], TextSize = s[1], TextScale = s[2], OldTextType = s[0], OldTextSize = s[1], OldTextScale = s[2] });
+            // 原值为末三项(文档读取时即为当前值)
+            TextTypeList.Add(new CSimTextTypeInfo { TextType = s[0], TextSize = s[1], TextScale = s[2], OldTextType = s[s.Length - 3], OldTextSize = s[s.Length - 2], OldTextScale = s[s.Length - 1] });
         }
 
         public void SaveData(ExternalCommandData commandData)
         {
-            File.WriteAllLines(Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextType.dat"), TextTypeList.Select(t => t.TextType + "\t" + t.TextSize + "\t" + t.TextScale));
+            File.WriteAllLines(Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextType.dat"), TextTypeList.Select(t => t.TextType + "\t" + t.TextSize + "\t" + t.TextScale + "\t" + t.OldTextType + "\t" + t.OldTextSize + "\t" + t.OldTextScale));
         }
     }
 

@@ -144,7 +144,7 @@ namespace PlaneDe_Rev.Tests
         }
 
         [Fact]
-        public void TextTypesComeFromTheDocumentUntilSavedThenFromTheFile()
+        public void TextTypesComeFromTheDocumentUntilSavedThenFromTheFileWhichKeepsWhatTheDocumentHolds()
         {
             string file = Path.Combine(Folder, "TextType.dat");
             File.Delete(file);
@@ -161,7 +161,14 @@ namespace PlaneDe_Rev.Tests
                 PLANE009001 again = new PLANE009001();
                 again.LoadData(CommandData);
                 row = again.TextTypeList.Single();
-                Assert.Equal(new[] { "宋体", "5", "0.7", "宋体", "5", "0.7" }, new[] { row.TextType, row.TextSize, row.TextScale, row.OldTextType, row.OldTextSize, row.OldTextScale });
+                Assert.Equal(new[] { "宋体", "5", "0.7", "仿宋", "3.5", "0.7" }, new[] { row.TextType, row.TextSize, row.TextScale, row.OldTextType, row.OldTextSize, row.OldTextScale });
+
+                row.TextType = "黑体";
+                row.TextSize = "4";
+                row.theSize = 4;
+                row.theScal = 0.7;
+                Assert.Equal(1, Function.ChangFontType1(Doc, again));
+                Assert.Equal("黑体 4 0.7", Style(new FilteredElementCollector(Doc).OfClass(typeof(TextNoteType)).Single()));
             }
             finally
             {
