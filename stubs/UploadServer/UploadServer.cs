@@ -23,7 +23,7 @@ class UploadServer
                 string answer = "OK";
                 try
                 {
-                    string[] parts = Uri.UnescapeDataString(c.Request.Url.AbsolutePath).Split('/').Where(s => s != "" && s != "." && s != "..").ToArray();
+                    string[] parts = Uri.UnescapeDataString(c.Request.RawUrl.Split('?')[0]).Split('/').Where(s => s != "" && s != "." && s != "..").ToArray();
                     if (c.Request.HttpMethod != "PUT" || parts.Length < 2)
                         throw new InvalidOperationException("expected PUT /<report>/<file>");
                     string file = Path.Combine(new[] { args[0] }.Concat(parts).ToArray());
