@@ -58,7 +58,10 @@ namespace PlaneDe_Rev
                         break;
                     case 2:
                         ImportInstance cad = GetCADLink();
-                        if (cad == null) break;
+                        if (cad == null)
+                        {
+                            break;
+                        }
                         XYZ p1 = uidoc.Selection.PickObject(ObjectType.PointOnElement, "请选择CAD链接上的点[Esc退出]").GlobalPoint;
                         XYZ p2 = uidoc.Selection.PickPoint("请选择模型中对应的点[Esc退出]");
                         using (Transaction trans = new Transaction(doc, "对齐CAD"))
@@ -73,10 +76,22 @@ namespace PlaneDe_Rev
                     case 5:
                         Reference refer = uidoc.Selection.PickObject(ObjectType.PointOnElement, "请选择CAD链接中的线[Esc退出]");
                         GraphicsStyle gs = doc.GetElement(doc.GetElement(refer).GetGeometryObjectFromReference(refer).GraphicsStyleId) as GraphicsStyle;
-                        if (gs == null) break;
-                        if (OperaType == 3) boxStr.Str1 = gs.GraphicsStyleCategory.Name;
-                        else if (OperaType == 4) boxStr.Str2 = gs.GraphicsStyleCategory.Name;
-                        else boxStr.Str3 = gs.GraphicsStyleCategory.Name;
+                        if (gs == null)
+                        {
+                            break;
+                        }
+                        if (OperaType == 3)
+                        {
+                            boxStr.Str1 = gs.GraphicsStyleCategory.Name;
+                        }
+                        else if (OperaType == 4)
+                        {
+                            boxStr.Str2 = gs.GraphicsStyleCategory.Name;
+                        }
+                        else
+                        {
+                            boxStr.Str3 = gs.GraphicsStyleCategory.Name;
+                        }
                         break;
                     case 6:
                         PubMathMethod.DeleteColud(doc, Tag);
@@ -98,8 +113,11 @@ namespace PlaneDe_Rev
         /// </summary>
         private ImportInstance GetCADLink()
         {
-            ImportInstance cad = Function.GetActiveViewCADLinks(doc).FirstOrDefault(l => l.path == boxStr.Str4).inst;
-            if (cad == null) System.Windows.Forms.MessageBox.Show("当前视图中未找到该CAD链接，请先链接CAD！");
+            ImportInstance cad = Function.GetActiveViewCADLinks(doc).FirstOrDefault(l => Function.GetCADLinkPath(doc, l) == boxStr.Str4);
+            if (cad == null)
+            {
+                System.Windows.Forms.MessageBox.Show("当前视图中未找到该CAD链接，请先链接CAD！");
+            }
             return cad;
         }
 
@@ -109,7 +127,10 @@ namespace PlaneDe_Rev
         private void AutoMatch()
         {
             ImportInstance cad = GetCADLink();
-            if (cad == null) return;
+            if (cad == null)
+            {
+                return;
+            }
             //匹配图层上的CAD直线(mm)
             string[] layers = { boxStr.Str1, boxStr.Str2, boxStr.Str3 };
             List<CMyLine> cadLines = new List<CMyLine>();
@@ -129,25 +150,31 @@ namespace PlaneDe_Rev
             project.GetActiveFloorInfo_Rev(doc);
             project.GetWallInfo_Rev(doc);
             CSimFloor_Rev floor = project.Floor_Rev[1];
-            List<(string, CMyLine)> members = new List<(string, CMyLine)>();
+            //构件类型及其线
+            List<string> types = new List<string>();
+            List<CMyLine> members = new List<CMyLine>();
             for (int i = 1; i <= floor.WallNum_Rev; i++)
             {
-                members.Add(("墙", ToMyLine(floor.Wall_Rev[i].StPt, floor.Wall_Rev[i].EndPt)));
+                types.Add("墙");
+                members.Add(ToMyLine(floor.Wall_Rev[i].StPt, floor.Wall_Rev[i].EndPt));
             }
             foreach (FamilyInstance beam in new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralFraming).OfClass(typeof(FamilyInstance)))
             {
-                if ((beam.Host?.Id == floor.levelId_Rev || beam.LevelId == floor.levelId_Rev) && (beam.Location as LocationCurve)?.Curve is Line line)
+                LocationCurve location = beam.Location as LocationCurve;
+                if (((beam.Host != null && beam.Host.Id == floor.levelId_Rev) || beam.LevelId == floor.levelId_Rev) && location != null && location.Curve is Line)
                 {
-                    members.Add(("梁", ToMyLine(line.GetEndPoint(0) * 304.8, line.GetEndPoint(1) * 304.8)));
+                    types.Add("梁");
+                    members.Add(ToMyLine(location.Curve.GetEndPoint(0) * 304.8, location.Curve.GetEndPoint(1) * 304.8));
                 }
             }
             double sin = Math.Sin(maxAng * Math.PI / 180);
-            foreach (var (type, m) in members)
+            for (int i = 0; i < members.Count; i++)
             {
+                CMyLine m = members[i];
                 if (!cadLines.Any(c => MathCal.IfParallel(m, c, sin) && MathCal.CalDist(m, c, sin) <= maxDist && IfOverlap(m, c)))
                 {
                     XYZ mid = new XYZ((m.Stx + m.Endx) / 2 / 304.8, (m.Sty + m.Endy) / 2 / 304.8, 0);
-                    project.ImportErrorInfo.Add(new ErrorOrWarningInfo("匹配CAD", type + "未找到匹配的CAD线", mid, doc.ActiveView, 1000 / 304.8));
+                    project.ImportErrorInfo.Add(new ErrorOrWarningInfo("匹配CAD", types[i] + "未找到匹配的CAD线", mid, doc.ActiveView, 1000 / 304.8));
                 }
             }
             project.ShowImportErrorInfo(doc, "匹配CAD差异列表", Function.GetWindowRectangle(commandData), Tag);
@@ -180,9 +207,25 @@ namespace PlaneDe_Rev
     public class MatchCADBoxStr : CSimNotify
     {
         private string str1, str2, str3, str4;
-        public string Str1 { get => str1; set => Set(ref str1, value); }
-        public string Str2 { get => str2; set => Set(ref str2, value); }
-        public string Str3 { get => str3; set => Set(ref str3, value); }
-        public string Str4 { get => str4; set => Set(ref str4, value); }
+        public string Str1
+        {
+            get { return str1; }
+            set { Set(ref str1, value); }
+        }
+        public string Str2
+        {
+            get { return str2; }
+            set { Set(ref str2, value); }
+        }
+        public string Str3
+        {
+            get { return str3; }
+            set { Set(ref str3, value); }
+        }
+        public string Str4
+        {
+            get { return str4; }
+            set { Set(ref str4, value); }
+        }
     }
 }

@@ -118,7 +118,10 @@ namespace MyFunction
                 FamilySymbol symbol = doc.GetElement(id) as FamilySymbol;
                 if (symbolName == null || symbol.Name == symbolName)
                 {
-                    if (!symbol.IsActive) symbol.Activate();
+                    if (!symbol.IsActive)
+                    {
+                        symbol.Activate();
+                    }
                     return symbol;
                 }
             }
@@ -181,7 +184,10 @@ namespace MyFunction
                 {
                     Parameter font = type.LookupParameter("文字字体");
                     CSimTextTypeInfo info = font == null ? null : plane009001.TextTypeList.FirstOrDefault(t => IfTextChange(t) && t.OldTextType == font.AsString());
-                    if (info != null) font.Set(info.TextType);
+                    if (info != null)
+                    {
+                        font.Set(info.TextType);
+                    }
                 }
                 trans.Commit();
             }
@@ -218,19 +224,24 @@ namespace MyFunction
         /// </summary>
         public static string GetActiveViewCADLinkPath(Document doc)
         {
-            return GetActiveViewCADLinks(doc).Select(l => l.path).FirstOrDefault();
+            return GetActiveViewCADLinks(doc).Select(l => GetCADLinkPath(doc, l)).FirstOrDefault();
         }
 
         /// <summary>
-        /// 当前视图中的CAD链接及其文件路径
+        /// 当前视图中的CAD链接
         /// </summary>
-        public static IEnumerable<(ImportInstance inst, string path)> GetActiveViewCADLinks(Document doc)
+        public static IEnumerable<ImportInstance> GetActiveViewCADLinks(Document doc)
         {
-            foreach (ImportInstance inst in new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(ImportInstance)))
-            {
-                CADLinkType linkType = doc.GetElement(inst.GetTypeId()) as CADLinkType;
-                yield return (inst, ModelPathUtils.ConvertModelPathToUserVisiblePath(linkType.GetExternalFileReference().GetAbsolutePath()));
-            }
+            return new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(ImportInstance)).Cast<ImportInstance>();
+        }
+
+        /// <summary>
+        /// CAD链接的文件路径
+        /// </summary>
+        public static string GetCADLinkPath(Document doc, ImportInstance inst)
+        {
+            CADLinkType linkType = doc.GetElement(inst.GetTypeId()) as CADLinkType;
+            return ModelPathUtils.ConvertModelPathToUserVisiblePath(linkType.GetExternalFileReference().GetAbsolutePath());
         }
 
         /// <summary>
@@ -290,24 +301,25 @@ namespace MyFunction
             DefinitionGroup group = definitionFile.Groups.get_Item("TORBELOR") ?? definitionFile.Groups.Create("TORBELOR");
             //参数及其类别：模型ID集(标高及构件)、关联楼板(梁、墙)、起点/终点连接(梁)
             BuiltInCategory beam = BuiltInCategory.OST_StructuralFraming, wall = BuiltInCategory.OST_Walls;
-            var paras = new[]
+            string[] names = { "模型ID集_TORBELOR", "关联楼板_TORBELOR", "起点连接_TORBELOR", "终点连接_TORBELOR" };
+            BuiltInCategory[][] categories =
             {
-                ("模型ID集_TORBELOR", new[] { BuiltInCategory.OST_Levels, BuiltInCategory.OST_StructuralColumns, wall, beam, BuiltInCategory.OST_Floors }),
-                ("关联楼板_TORBELOR", new[] { beam, wall }),
-                ("起点连接_TORBELOR", new[] { beam }),
-                ("终点连接_TORBELOR", new[] { beam }),
+                new[] { BuiltInCategory.OST_Levels, BuiltInCategory.OST_StructuralColumns, wall, beam, BuiltInCategory.OST_Floors },
+                new[] { beam, wall },
+                new[] { beam },
+                new[] { beam },
             };
             using (Transaction trans = new Transaction(doc, "创建共享参数"))
             {
                 trans.Start();
-                foreach (var (name, categories) in paras)
+                for (int i = 0; i < names.Length; i++)
                 {
                     CategorySet set = new CategorySet();
-                    foreach (BuiltInCategory c in categories)
+                    foreach (BuiltInCategory c in categories[i])
                     {
                         set.Insert(doc.Settings.Categories.get_Item(c));
                     }
-                    Definition definition = group.Definitions.get_Item(name) ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(name, ParameterType.Text));
+                    Definition definition = group.Definitions.get_Item(names[i]) ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(names[i], ParameterType.Text));
                     doc.ParameterBindings.Insert(definition, new InstanceBinding(set));
                 }
                 trans.Commit();

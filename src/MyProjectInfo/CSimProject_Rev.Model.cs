@@ -28,7 +28,7 @@ namespace MyProjectInfo
         internal static List<Level> GetModelLevels(Document doc)
         {
             return new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>()
-                .Where(l => !string.IsNullOrEmpty(l.LookupParameter("模型ID集_TORBELOR")?.AsString())).OrderBy(l => l.Elevation).ToList();
+                .Where(l => !string.IsNullOrEmpty(ModelIds(l))).OrderBy(l => l.Elevation).ToList();
         }
 
         /// <summary>
@@ -36,9 +36,13 @@ namespace MyProjectInfo
         /// </summary>
         private void GetModelColumnInfo_Rev(Document doc, List<int> modelIdList)
         {
-            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralColumns), modelIdList, true))
+            foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralColumns))
             {
-                AddColumn(f, (FamilyInstance)e);
+                CSimFloor_Rev f = ModelFloor(e, modelIdList, true);
+                if (f != null)
+                {
+                    AddColumn(f, (FamilyInstance)e);
+                }
             }
         }
 
@@ -47,9 +51,13 @@ namespace MyProjectInfo
         /// </summary>
         public void GetWallInfo_Rev(Document doc, List<int> modelIdList, int type, bool ifAll, string str)
         {
-            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(Wall)), modelIdList, true))
+            foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(Wall)))
             {
-                AddWall(f, (Wall)e);
+                CSimFloor_Rev f = ModelFloor(e, modelIdList, true);
+                if (f != null)
+                {
+                    AddWall(f, (Wall)e);
+                }
             }
         }
 
@@ -58,8 +66,13 @@ namespace MyProjectInfo
         /// </summary>
         public void GetBeamSpanInfo_Rev(Document doc, List<int> modelIdList)
         {
-            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralFraming), modelIdList, false))
+            foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_StructuralFraming))
             {
+                CSimFloor_Rev f = ModelFloor(e, modelIdList, false);
+                if (f == null)
+                {
+                    continue;
+                }
                 Curve c = ((LocationCurve)e.Location).Curve;
                 Add(ref f.BeamSpan_Rev, ref f.BeamSpanNum_Rev, new CSimBeamSpan_Rev { StPt = c.GetEndPoint(0) * 304.8, EndPt = c.GetEndPoint(1) * 304.8, BeamSpanElement = (FamilyInstance)e });
             }
@@ -70,8 +83,13 @@ namespace MyProjectInfo
         /// </summary>
         public void GetPlateInfo_Rev(Document doc, int modelId)
         {
-            foreach (var (e, f) in ModelElements(new FilteredElementCollector(doc).OfClass(typeof(Floor)), new List<int> { modelId }, false).ToList())
+            foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(Floor)).ToList())
             {
+                CSimFloor_Rev f = ModelFloor(e, new List<int> { modelId }, false);
+                if (f == null)
+                {
+                    continue;
+                }
                 //临时删除楼板，得到其边线
                 ICollection<ElementId> ids;
                 using (Transaction trans = new Transaction(doc, "获取板边线"))
@@ -116,25 +134,33 @@ namespace MyProjectInfo
         /// </summary>
         internal static bool IfInModel(Element e, IEnumerable<int> modelIdList)
         {
-            string ids = e.LookupParameter("模型ID集_TORBELOR")?.AsString();
+            string ids = ModelIds(e);
             return ids != null && modelIdList.Any(id => ids.Contains(id.ToString()));
         }
 
         /// <summary>
-        /// 属于所列计算模型的构件及其楼层(柱、墙以底部标高定位，属上一层)
+        /// 构件的模型ID集(无此参数时为null)
         /// </summary>
-        private IEnumerable<(Element, CSimFloor_Rev)> ModelElements(FilteredElementCollector collector, List<int> modelIdList, bool ifVertical)
+        private static string ModelIds(Element e)
         {
-            foreach (Element e in collector)
+            Parameter para = e.LookupParameter("模型ID集_TORBELOR");
+            return para == null ? null : para.AsString();
+        }
+
+        /// <summary>
+        /// 属于所列计算模型的构件所在楼层(柱、墙以底部标高定位，属上一层)，不属于时为null
+        /// </summary>
+        private CSimFloor_Rev ModelFloor(Element e, List<int> modelIdList, bool ifVertical)
+        {
+            FamilyInstance instance = e as FamilyInstance;
+            ElementId levelId = e.LevelId != ElementId.InvalidElementId ? e.LevelId : (instance != null && instance.Host != null ? instance.Host.Id : null);
+            int n = Array.FindIndex(Floor_Rev, f => f.levelId_Rev == levelId);
+            int j = ifVertical ? n + 1 : n;
+            if (n >= 0 && j <= FloorNum_Rev && IfInModel(e, modelIdList))
             {
-                ElementId levelId = e.LevelId != ElementId.InvalidElementId ? e.LevelId : (e as FamilyInstance)?.Host?.Id;
-                int n = Array.FindIndex(Floor_Rev, f => f.levelId_Rev == levelId);
-                int j = ifVertical ? n + 1 : n;
-                if (n >= 0 && j <= FloorNum_Rev && IfInModel(e, modelIdList))
-                {
-                    yield return (e, Floor_Rev[j]);
-                }
+                return Floor_Rev[j];
             }
+            return null;
         }
 
         /// <summary>
@@ -142,7 +168,8 @@ namespace MyProjectInfo
         /// </summary>
         private static void AddColumn(CSimFloor_Rev f, FamilyInstance column)
         {
-            XYZ p = (column.Location is LocationPoint lp ? lp.Point : ((LocationCurve)column.Location).Curve.GetEndPoint(0)) * 304.8;
+            LocationPoint lp = column.Location as LocationPoint;
+            XYZ p = (lp != null ? lp.Point : ((LocationCurve)column.Location).Curve.GetEndPoint(0)) * 304.8;
             Add(ref f.Column_Rev, ref f.ColumnNum_Rev, new CSimColumn_Rev { Stx = p.X, Sty = p.Y, Stz = p.Z, ColumnElement = column });
         }
 

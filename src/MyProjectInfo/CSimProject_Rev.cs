@@ -101,7 +101,10 @@ namespace MyProjectInfo
         /// </summary>
         public void CreateAxis_Rev(Document doc)
         {
-            MyWinPro?.ProSet(90, true, "正在创建轴网......");
+            if (MyWinPro != null)
+            {
+                MyWinPro.ProSet(90, true, "正在创建轴网......");
+            }
             CSimFloor_Rev floor = Floor_Rev[1];
             //墙轴线及柱中心的x、y向线
             List<CMyLine> lines = new List<CMyLine>();
@@ -121,7 +124,8 @@ namespace MyProjectInfo
                 pts.Add(new XYZ(x, y, 0));
             }
             //去除重合的线，竖向轴线按x从左到右编号1、2、3…，横向轴线按y从下到上编号A、B、C…(不用I、O、Z)
-            List<(CSimAxis_Rev axis, bool vertical, double key)> axes = new List<(CSimAxis_Rev, bool, double)>();
+            List<CSimAxis_Rev> axes = new List<CSimAxis_Rev>();
+            List<CMyExtendNum> vNum = new List<CMyExtendNum>(), hNum = new List<CMyExtendNum>();
             for (int i = 0; i < lines.Count; i++)
             {
                 CMyLine l = lines[i];
@@ -141,10 +145,11 @@ namespace MyProjectInfo
                 axis.Axis.Stx = o.X + d.X * tMin; axis.Axis.Sty = o.Y + d.Y * tMin;
                 axis.Axis.Endx = o.X + d.X * tMax; axis.Axis.Endy = o.Y + d.Y * tMax;
                 //按轴线的法向位置排序
-                axes.Add((axis, vertical, vertical ? o.X * d.Y - o.Y * d.X : o.Y * d.X - o.X * d.Y));
+                (vertical ? vNum : hNum).Add(new CMyExtendNum(axes.Count, vertical ? o.X * d.Y - o.Y * d.X : o.Y * d.X - o.X * d.Y));
+                axes.Add(axis);
             }
-            List<CSimAxis_Rev> vAxis = axes.Where(t => t.vertical).OrderBy(t => t.key).Select(t => t.axis).ToList();
-            List<CSimAxis_Rev> hAxis = axes.Where(t => !t.vertical).OrderBy(t => t.key).Select(t => t.axis).ToList();
+            List<CSimAxis_Rev> vAxis = vNum.OrderBy(n => n.Dist).Select(n => axes[n.Num]).ToList();
+            List<CSimAxis_Rev> hAxis = hNum.OrderBy(n => n.Dist).Select(n => axes[n.Num]).ToList();
             string letters = "ABCDEFGHJKLMNPQRSTUVWXY";
             for (int i = 0; i < vAxis.Count; i++)
             {
@@ -174,12 +179,15 @@ namespace MyProjectInfo
         /// </summary>
         public void GetWallInfo_Rev(Document doc)
         {
-            MyWinPro?.ProSet(30, true, "正在读取墙信息......");
+            if (MyWinPro != null)
+            {
+                MyWinPro.ProSet(30, true, "正在读取墙信息......");
+            }
             CSimFloor_Rev floor = Floor_Rev[1];
             //只取直墙
             floor.WallNum_Rev = 0;
             foreach (Wall wall in new FilteredElementCollector(doc).OfClass(typeof(Wall)).Cast<Wall>()
-                .Where(w => w.LevelId == floor.levelId_Rev && (w.Location as LocationCurve)?.Curve is Line))
+                .Where(w => w.LevelId == floor.levelId_Rev && w.Location is LocationCurve && ((LocationCurve)w.Location).Curve is Line))
             {
                 AddWall(floor, wall);
             }
@@ -195,7 +203,10 @@ namespace MyProjectInfo
                 GetModelColumnInfo_Rev(doc, modelIdList);
                 return;
             }
-            MyWinPro?.ProSet(60, true, "正在读取柱信息" + str + "......");
+            if (MyWinPro != null)
+            {
+                MyWinPro.ProSet(60, true, "正在读取柱信息" + str + "......");
+            }
             CSimFloor_Rev floor = Floor_Rev[1];
             //只取直柱
             floor.ColumnNum_Rev = 0;

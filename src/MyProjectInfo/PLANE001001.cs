@@ -23,7 +23,10 @@ namespace MyProjectInfo
         protected void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
             field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
+            }
         }
     }
 
@@ -54,13 +57,41 @@ namespace MyProjectInfo
         public List<int> BeChooseFloors = new List<int>();
 
         private bool ifBeam = true, ifColumn = true, ifWall = true, ifPlate = true, ifBase = true, ifActivAll = false, ifUpAll = false;
-        public bool IfBeam { get => ifBeam; set => Set(ref ifBeam, value); }
-        public bool IfColumn { get => ifColumn; set => Set(ref ifColumn, value); }
-        public bool IfWall { get => ifWall; set => Set(ref ifWall, value); }
-        public bool IfPlate { get => ifPlate; set => Set(ref ifPlate, value); }
-        public bool IfBase { get => ifBase; set => Set(ref ifBase, value); }
-        public bool IfActivAll { get => ifActivAll; set => Set(ref ifActivAll, value); }
-        public bool IfUpAll { get => ifUpAll; set => Set(ref ifUpAll, value); }
+        public bool IfBeam
+        {
+            get { return ifBeam; }
+            set { Set(ref ifBeam, value); }
+        }
+        public bool IfColumn
+        {
+            get { return ifColumn; }
+            set { Set(ref ifColumn, value); }
+        }
+        public bool IfWall
+        {
+            get { return ifWall; }
+            set { Set(ref ifWall, value); }
+        }
+        public bool IfPlate
+        {
+            get { return ifPlate; }
+            set { Set(ref ifPlate, value); }
+        }
+        public bool IfBase
+        {
+            get { return ifBase; }
+            set { Set(ref ifBase, value); }
+        }
+        public bool IfActivAll
+        {
+            get { return ifActivAll; }
+            set { Set(ref ifActivAll, value); }
+        }
+        public bool IfUpAll
+        {
+            get { return ifUpAll; }
+            set { Set(ref ifUpAll, value); }
+        }
 
         /// <summary>
         /// 获取Revit模型的保存路径(未保存时返回false，ifTip为true时提示保存)
@@ -187,15 +218,51 @@ namespace MyProjectInfo
         private string modelPath, modelType, devVector = "(0,0,0)";
         private bool ifActiv, ifPub;
         private double off_X, off_Y, off_Z;
-        public int ModelId { get => modelId; set => Set(ref modelId, value); }
-        public string ModelPath { get => modelPath; set => Set(ref modelPath, value); }
-        public string ModelType { get => modelType; set => Set(ref modelType, value); }
-        public bool IfActiv { get => ifActiv; set => Set(ref ifActiv, value); }
-        public bool IfPub { get => ifPub; set => Set(ref ifPub, value); }
-        public double Off_X { get => off_X; set => Set(ref off_X, value); }
-        public double Off_Y { get => off_Y; set => Set(ref off_Y, value); }
-        public double Off_Z { get => off_Z; set => Set(ref off_Z, value); }
-        public string DevVector { get => devVector; set => Set(ref devVector, value); }
+        public int ModelId
+        {
+            get { return modelId; }
+            set { Set(ref modelId, value); }
+        }
+        public string ModelPath
+        {
+            get { return modelPath; }
+            set { Set(ref modelPath, value); }
+        }
+        public string ModelType
+        {
+            get { return modelType; }
+            set { Set(ref modelType, value); }
+        }
+        public bool IfActiv
+        {
+            get { return ifActiv; }
+            set { Set(ref ifActiv, value); }
+        }
+        public bool IfPub
+        {
+            get { return ifPub; }
+            set { Set(ref ifPub, value); }
+        }
+        public double Off_X
+        {
+            get { return off_X; }
+            set { Set(ref off_X, value); }
+        }
+        public double Off_Y
+        {
+            get { return off_Y; }
+            set { Set(ref off_Y, value); }
+        }
+        public double Off_Z
+        {
+            get { return off_Z; }
+            set { Set(ref off_Z, value); }
+        }
+        public string DevVector
+        {
+            get { return devVector; }
+            set { Set(ref devVector, value); }
+        }
         /// <summary>
         /// 无效区域
         /// </summary>
@@ -213,8 +280,16 @@ namespace MyProjectInfo
     {
         private int floorNum;
         private bool ifChoose;
-        public int FloorNum { get => floorNum; set => Set(ref floorNum, value); }
-        public bool IfChoose { get => ifChoose; set => Set(ref ifChoose, value); }
+        public int FloorNum
+        {
+            get { return floorNum; }
+            set { Set(ref floorNum, value); }
+        }
+        public bool IfChoose
+        {
+            get { return ifChoose; }
+            set { Set(ref ifChoose, value); }
+        }
     }
 
     /// <summary>
@@ -282,8 +357,16 @@ namespace MyProjectInfo
     public class CSimSeedRegulation : CSimNotify
     {
         private string seedRegulation, seedRegulation_F;
-        public string SeedRegulation { get => seedRegulation; set => Set(ref seedRegulation, value); }
-        public string SeedRegulation_F { get => seedRegulation_F; set => Set(ref seedRegulation_F, value); }
+        public string SeedRegulation
+        {
+            get { return seedRegulation; }
+            set { Set(ref seedRegulation, value); }
+        }
+        public string SeedRegulation_F
+        {
+            get { return seedRegulation_F; }
+            set { Set(ref seedRegulation_F, value); }
+        }
         public string GetName()
         {
             return SeedRegulation;
@@ -303,7 +386,10 @@ namespace MyProjectInfo
         public void LoadData(ExternalCommandData commandData)
         {
             string file = Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextInfo.dat");
-            if (!File.Exists(file)) return;
+            if (!File.Exists(file))
+            {
+                return;
+            }
             foreach (string line in File.ReadAllLines(file))
             {
                 string[] s = line.Split('\t');
@@ -328,8 +414,16 @@ namespace MyProjectInfo
             textPath = path;
             textName = name;
         }
-        public string TextPath { get => textPath; set => Set(ref textPath, value); }
-        public string TextName { get => textName; set => Set(ref textName, value); }
+        public string TextPath
+        {
+            get { return textPath; }
+            set { Set(ref textPath, value); }
+        }
+        public string TextName
+        {
+            get { return textName; }
+            set { Set(ref textName, value); }
+        }
     }
 
     /// <summary>
@@ -347,13 +441,19 @@ namespace MyProjectInfo
             string file = Path.Combine(MyFunction.Function.GetBIMIPath(commandData), "TextType.dat");
             if (File.Exists(file))
             {
-                foreach (string line in File.ReadAllLines(file)) Add(line.Split('\t'));
+                foreach (string line in File.ReadAllLines(file))
+                {
+                    Add(line.Split('\t'));
+                }
                 return;
             }
             foreach (Element type in new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document).OfClass(typeof(TextNoteType)))
             {
                 string[] s = { type.LookupParameter("文字字体").AsString(), (type.LookupParameter("文字大小").AsDouble() * 304.8).ToString("0.###"), type.LookupParameter("宽度系数").AsDouble().ToString("0.###") };
-                if (!TextTypeList.Any(t => t.TextType == s[0] && t.TextSize == s[1] && t.TextScale == s[2])) Add(s);
+                if (!TextTypeList.Any(t => t.TextType == s[0] && t.TextSize == s[1] && t.TextScale == s[2]))
+                {
+                    Add(s);
+                }
             }
         }
 
@@ -375,9 +475,21 @@ namespace MyProjectInfo
     public class CSimTextTypeInfo : CSimNotify
     {
         private string textType, textSize, textScale;
-        public string TextType { get => textType; set => Set(ref textType, value); }
-        public string TextSize { get => textSize; set => Set(ref textSize, value); }
-        public string TextScale { get => textScale; set => Set(ref textScale, value); }
+        public string TextType
+        {
+            get { return textType; }
+            set { Set(ref textType, value); }
+        }
+        public string TextSize
+        {
+            get { return textSize; }
+            set { Set(ref textSize, value); }
+        }
+        public string TextScale
+        {
+            get { return textScale; }
+            set { Set(ref textScale, value); }
+        }
         public string OldTextType;
         public string OldTextSize;
         public string OldTextScale;

@@ -54,7 +54,9 @@ namespace PlaneDe_Rev
                     if (plane_001001.ModelRelate[i].IfActiv)
                     {
                         foreach (string f in Directory.GetFiles(ModelDir(plane_001001.ModelRelate[i])))
+                        {
                             files.Add(new[] { f, "ID" + plane_001001.ModelRelate[i].ModelId + "/" + Uri.EscapeDataString(Path.GetFileName(f)) });
+                        }
                     }
                 }
                 if (ifRevit)
@@ -65,7 +67,9 @@ namespace PlaneDe_Rev
 
                 double total = 0, done = 0;
                 foreach (string[] f in files)
+                {
                     total += new FileInfo(f[0]).Length;
+                }
                 DateTime start = DateTime.Now;
                 byte[] buf = new byte[65536];
                 for (int k = 0; k < files.Count; k++)
@@ -94,7 +98,9 @@ namespace PlaneDe_Rev
                     {
                         string answer = sr.ReadToEnd();
                         if (answer != "OK")
+                        {
                             throw new WebException(answer);
+                        }
                     }
                 }
                 SettextBlock("模型上传完成，感谢您的反馈！");
