@@ -72,12 +72,11 @@ namespace MyFunction
             try
             {
                 CADLinkType cADLinkType = null;
-                foreach (Element e1 in new FilteredElementCollector(doc).OfClass(typeof(ImportInstance)))
+                foreach (ImportInstance e1 in new FilteredElementCollector(doc).OfClass(typeof(ImportInstance)))
                 {
-                    CADLinkType linkType = doc.GetElement(e1.GetTypeId()) as CADLinkType;
-                    if (ModelPathUtils.ConvertModelPathToUserVisiblePath(linkType.GetExternalFileReference().GetAbsolutePath()) == CadPath)
+                    if (GetCADLinkPath(doc, e1) == CadPath)
                     {
-                        cADLinkType = linkType;
+                        cADLinkType = doc.GetElement(e1.GetTypeId()) as CADLinkType;
                         break;
                     }
                 }
