@@ -176,7 +176,7 @@ namespace PlaneDe_Rev
                         {
                             if (element.GetParameters("模型ID集_TORBELOR").First().AsString() != null)
                             {
-                                if (element.GetParameters("模型ID集_TORBELOR").First().AsString().Contains(myProjecct.ModelId_Rev.ToString()))
+                                if (MyProjectInfo.CSimProject_Rev.IfInModel(element, new[] { myProjecct.ModelId_Rev }))
                                 {
                                     LevelList_Rev.Add(element as Level);
                                 }
@@ -293,6 +293,10 @@ namespace PlaneDe_Rev
                                                     if (temp.Num == myProjecct.Node[ftJdnum].Wall[k])
                                                     {
                                                         ThisNodeWallNum.Add(new CMyExtendNum(myProjecct.Node[ftJdnum].Wall[k], dist));
+                                                        if (WallNumSortByB.IndexOf(temp) < n)
+                                                        {
+                                                            n--;
+                                                        }
                                                         WallNumSortByB.Remove(temp);
                                                         break;
                                                     }
@@ -318,6 +322,10 @@ namespace PlaneDe_Rev
                                                     if (temp.Num == myProjecct.Node[ftJdnum].Wall[k])
                                                     {
                                                         ThisNodeWallNum.Add(new CMyExtendNum(myProjecct.Node[ftJdnum].Wall[k], dist));
+                                                        if (WallNumSortByB.IndexOf(temp) < n)
+                                                        {
+                                                            n--;
+                                                        }
                                                         WallNumSortByB.Remove(temp);
                                                         break;
                                                     }
@@ -664,6 +672,7 @@ namespace PlaneDe_Rev
                                                 if (vpnew.GenLevel.Id == myProjecct.Floor_Rev[j].levelId_Rev)
                                                 {
                                                     ExistSPlan_Enter = 1;
+                                                    myProjecct.Floor_Rev[j].views_Rev.Add(vpnew);
                                                 }
                                             }
                                             if (vpnew.GetParameters("子规程").First().AsString() == projectInfo_PAD.SeedRegulationList[2].GetName())

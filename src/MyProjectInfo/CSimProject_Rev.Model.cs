@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MyClass;
@@ -130,12 +131,12 @@ namespace MyProjectInfo
         }
 
         /// <summary>
-        /// 构件是否属于所列计算模型
+        /// 构件是否属于所列计算模型(模型ID集中按整个数字比较)
         /// </summary>
         internal static bool IfInModel(Element e, IEnumerable<int> modelIdList)
         {
             string ids = ModelIds(e);
-            return ids != null && modelIdList.Any(id => ids.Contains(id.ToString()));
+            return ids != null && modelIdList.Any(id => Regex.Split(ids, @"\D+").Contains(id.ToString()));
         }
 
         /// <summary>

@@ -732,6 +732,17 @@ namespace PlaneDe_Rev
                                             {
                                                 PolyLine polyLine = gobj as PolyLine;
                                                 IList<XYZ> iPoly = polyLine.GetCoordinates();
+                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                XYZ p1 = trf.OfPoint(iPoly.First());
+                                                XYZ p2 = trf.OfPoint(iPoly.Last());
+
+                                                Axis11.Axis.Stx = p1.X * 304.8;
+                                                Axis11.Axis.Sty = p1.Y * 304.8;
+                                                Axis11.Axis.Endx = p2.X * 304.8;
+                                                Axis11.Axis.Endy = p2.Y * 304.8;
+                                                Axis11.IsCurved = false;
+
+                                                AxL.Add(Axis11);
                                             }
                                         }
                                     }

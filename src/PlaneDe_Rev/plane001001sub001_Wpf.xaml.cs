@@ -61,9 +61,18 @@ namespace PlaneDe_Rev
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            plane001001.ModelRelate[index].Off_X = Convert.ToDouble(this.textBox.Text);
-            plane001001.ModelRelate[index].Off_Y = Convert.ToDouble(this.textBox1.Text);
-            plane001001.ModelRelate[index].Off_Z = Convert.ToDouble(this.textBox2.Text);
+            try
+            {
+                plane001001.ModelRelate[index].Off_X = Convert.ToDouble(this.textBox.Text);
+                plane001001.ModelRelate[index].Off_Y = Convert.ToDouble(this.textBox1.Text);
+                plane001001.ModelRelate[index].Off_Z = Convert.ToDouble(this.textBox2.Text);
+            }
+            catch
+            {
+                System.Windows.Forms.MessageBox.Show("偏移量须为数字!");
+                e.Cancel = true;
+                return;
+            }
 
             plane001001.ModelRelate[index].DevVector = "(" + plane001001.ModelRelate[index].Off_X.ToString("f0") + "," + plane001001.ModelRelate[index].Off_Y.ToString("f0") + "," + plane001001.ModelRelate[index].Off_Z.ToString("f0") + ")";
         }
@@ -298,6 +307,9 @@ namespace PlaneDe_Rev
                 catch
                 {
                     simProject_Rev.MyWinPro.Close();
+                    System.Windows.Forms.MessageBox.Show("生成首层平面简图出错!");
+                    this.ShowDialog();
+                    return;
                 }
 
                 //调整试图适应当前窗口
@@ -396,6 +408,11 @@ namespace PlaneDe_Rev
 
                     this.ShowDialog();
                 }
+            }
+            else
+            {
+                this.Close();
+                plane001001_Wpf.ShowDialog();
             }
         }
 

@@ -97,6 +97,7 @@ namespace PlaneDe_Rev
                 Reference selref1 = null;//被偏移的板
                 Reference selref2 = null;//偏移的梁或者墙
                 Autodesk.Revit.DB.Floor plate = null;//被偏移的板
+                Transaction tran = null;//编辑板边
 
                 try
                 {
@@ -178,7 +179,7 @@ namespace PlaneDe_Rev
                     collectionId = doc.Delete(plate.Id);
                     tran1.RollBack();
 
-                    Transaction tran = new Transaction(doc);
+                    tran = new Transaction(doc);
                     tran.Start("编辑板边");
                     FailureHandlingOptions failOpt1 = tran.GetFailureHandlingOptions();
                     MyFailuresPreProcessor preproccesor1 = new MyFailuresPreProcessor();
@@ -369,6 +370,11 @@ namespace PlaneDe_Rev
                 }
                 catch
                 {
+                    if (tran != null && tran.GetStatus() == TransactionStatus.Started)
+                    {
+                        tran.RollBack();
+                    }
+                    System.Windows.MessageBox.Show("对中失败");
                 }
             }
         }
@@ -414,6 +420,7 @@ namespace PlaneDe_Rev
                 Reference selref1 = null;//被偏移的板
                 Reference selref2 = null;//偏移的梁或者墙
                 Autodesk.Revit.DB.Floor plate = null;//被偏移的板
+                Transaction tran = null;//编辑板边
 
                 try
                 {
@@ -502,7 +509,7 @@ namespace PlaneDe_Rev
                     collectionId = doc.Delete(plate.Id);
                     tran1.RollBack();
 
-                    Transaction tran = new Transaction(doc);
+                    tran = new Transaction(doc);
                     tran.Start("编辑板边");
                     FailureHandlingOptions failOpt1 = tran.GetFailureHandlingOptions();
                     MyFailuresPreProcessor preproccesor1 = new MyFailuresPreProcessor();
@@ -704,6 +711,11 @@ namespace PlaneDe_Rev
                 }
                 catch
                 {
+                    if (tran != null && tran.GetStatus() == TransactionStatus.Started)
+                    {
+                        tran.RollBack();
+                    }
+                    System.Windows.MessageBox.Show("对中失败");
                 }
             }
         }

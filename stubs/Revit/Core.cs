@@ -423,6 +423,7 @@ namespace Autodesk.Revit.DB
             if (Status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("事务未开始。");
         }
         public bool HasStarted() => Status == TransactionStatus.Started;
+        public TransactionStatus GetStatus() => Status;
         public FailureHandlingOptions GetFailureHandlingOptions() => options;
         public void SetFailureHandlingOptions(FailureHandlingOptions value) { options = value; }
         public void Dispose()

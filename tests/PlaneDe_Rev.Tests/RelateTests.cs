@@ -151,11 +151,11 @@ namespace PlaneDe_Rev.Tests
             {
                 l1 = Model(Level.Create(Doc, 10), "1");
                 l0 = Model(Level.Create(Doc, 0), "1");
-                l2 = Model(Level.Create(Doc, 20), "2");
+                l2 = Model(Level.Create(Doc, 20), "12");   // 模型12不属于模型1
                 column = Model(new FamilyInstance { Category = new Category(BuiltInCategory.OST_StructuralColumns), LevelId = l0.Id, Location = new LocationPoint(new XYZ(1, 2, 0)) }, "1");
                 wall = Model(Wall.Create(Doc, Line.CreateBound(XYZ.Zero, new XYZ(5, 0, 0)), l0.Id, true), "1");
                 beam = Model(new FamilyInstance { Category = new Category(BuiltInCategory.OST_StructuralFraming), LevelId = l1.Id, Location = new LocationCurve(Line.CreateBound(new XYZ(0, 0, 10), new XYZ(5, 0, 10))) }, "1");
-                beam2 = Model(new FamilyInstance { Category = new Category(BuiltInCategory.OST_StructuralFraming), LevelId = l1.Id, Location = new LocationCurve(Line.CreateBound(new XYZ(0, 5, 10), new XYZ(5, 5, 10))) }, "2");
+                beam2 = Model(new FamilyInstance { Category = new Category(BuiltInCategory.OST_StructuralFraming), LevelId = l1.Id, Location = new LocationCurve(Line.CreateBound(new XYZ(0, 5, 10), new XYZ(5, 5, 10))) }, "12");
                 floor = Model(new Floor { LevelId = l1.Id }, "1");
                 XYZ[] corners = { new XYZ(0, 0, 10), new XYZ(5, 0, 10), new XYZ(5, 5, 10), new XYZ(0, 5, 10) };
                 for (int i = 0; i < 4; i++) Doc.Create.NewModelCurve(Line.CreateBound(corners[i], corners[(i + 1) % 4]), null).OwnerId = floor.Id;

@@ -81,7 +81,7 @@ namespace PlaneDe_Rev.Tests
         [Fact]
         public void ChangingAnEdgeMemberUpdatesItsTwoLoftPieces()
         {
-            FamilyInstance edge = null, piece1 = null, piece2 = null;
+            FamilyInstance edge = null, piece1 = null, piece2 = null, plan = null;
             Change(() =>
             {
                 piece1 = Instance("L字形_详图_放样1");
@@ -89,6 +89,9 @@ namespace PlaneDe_Rev.Tests
                 edge = Instance("L字形_详图_边缘构件");
                 edge.AddParameter("L字形_详图_放样1Id", StorageType.Integer, piece1.Id.IntegerValue);
                 edge.AddParameter("L字形_详图_放样2Id", StorageType.Integer, piece2.Id.IntegerValue);
+                edge.AddParameter("边缘构件编号", StorageType.String, "GBZ1");
+                plan = Instance("L字形_平面");
+                plan.AddParameter("编号", StorageType.String, "GBZ1");
             });
 
             Change(() =>
@@ -105,6 +108,9 @@ namespace PlaneDe_Rev.Tests
             }
             Assert.Equal(0, piece1.LookupParameter("H端剖断线可见").AsInteger());
             Assert.Equal(1, piece2.LookupParameter("H端剖断线可见").AsInteger());
+
+            Change(() => plan.LookupParameter("B2").Set(0.7));   // 平面改动同步到同编号的详图
+            Assert.Equal(0.7, edge.LookupParameter("B2").AsDouble());
         }
 
         private FamilyInstance Instance(string symbolName)

@@ -282,6 +282,8 @@ namespace PlaneDe_Rev
                                         trans.Start();
 
 
+                                        //区域重叠时同一构件只删除一次
+                                        HashSet<ElementId> deleteIds = new HashSet<ElementId>();
                                         for (int ii = 0; ii < plane_001001.ModelRelate[i].NotUseBoundList.Count; ii++)
                                         {
                                             string mess_01 = "正在删除无效区域范围内的构件(" + (ii + 1).ToString() + "/" + plane_001001.ModelRelate[i].NotUseBoundList.Count.ToString() + ")";
@@ -301,7 +303,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].Sty / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].Stz / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].ColumnElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].ColumnElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].WallNum_Rev; k++)
@@ -316,7 +318,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].EndPt.Y / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].EndPt.Z / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].WallElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].WallElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].BeamSpanNum_Rev; k++)
@@ -332,7 +334,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].EndPt.Y / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].EndPt.Z / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].BeamSpanElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].BeamSpanElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].PlateNum_Rev; k++)
@@ -346,7 +348,7 @@ namespace PlaneDe_Rev
                                                                                      IfIn(new XYZ(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList[ll].Endx / 304.8,
                                                                                          SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList[ll].Endy / 304.8, 0)))
                                                             {
-                                                                doc.Delete(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].PlateElement.Id);
+                                                                deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].PlateElement.Id);
                                                                 ll = SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList.Count + 2;
                                                             }
                                                         }
@@ -365,7 +367,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].Sty / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].Stz / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].ColumnElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Column_Rev[k].ColumnElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].WallNum_Rev; k++)
@@ -380,7 +382,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].EndPt.Y / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].EndPt.Z / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].WallElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Wall_Rev[k].WallElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].BeamSpanNum_Rev; k++)
@@ -395,7 +397,7 @@ namespace PlaneDe_Rev
                                                                                  SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].EndPt.Y / 304.8,
                                                                                  SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].EndPt.Z / 304.8)))
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].BeamSpanElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].BeamSpan_Rev[k].BeamSpanElement.Id);
                                                         }
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].PlateNum_Rev; k++)
@@ -416,7 +418,7 @@ namespace PlaneDe_Rev
 
                                                         if (num2 == SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList.Count)
                                                         {
-                                                            doc.Delete(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].PlateElement.Id);
+                                                            deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].PlateElement.Id);
                                                         }
                                                     }
 
@@ -425,6 +427,7 @@ namespace PlaneDe_Rev
 
 
                                         }
+                                        doc.Delete(deleteIds);
                                         trans.Commit();
                                     }
                                     #endregion
@@ -460,6 +463,11 @@ namespace PlaneDe_Rev
                 modelpath = System.IO.Path.GetDirectoryName(dialog.FileName);
 
                 MyProjectInfo.CSimModelRelateInfo ModelRelateInfo = dataGrid.SelectedItem as MyProjectInfo.CSimModelRelateInfo;
+                if (ModelRelateInfo == null)
+                {
+                    System.Windows.Forms.MessageBox.Show("未选中任何模型!");
+                    return;
+                }
 
                 string Type = null;
 
@@ -491,7 +499,7 @@ namespace PlaneDe_Rev
                     ModelRelateInfo.ModelType = Type;
                     ModelRelateInfo.ModelPath = modelpath;
 
-                    if (ModelRelateInfo.IfActiv)
+                    if (Type != null)
                     {
                         ModelRelateInfo.ModelType = Type;
                         ModelRelateInfo.ModelPath = modelpath;
@@ -764,6 +772,10 @@ namespace PlaneDe_Rev
                             }
 
                         }
+                        else
+                        {
+                            plane_001001.ModelRelate.RemoveAt(indx);
+                        }
                     }
 
                     this.ShowDialog();
@@ -821,6 +833,11 @@ namespace PlaneDe_Rev
         {
 
             int i = dataGrid.SelectedIndex;
+            if (i < 0)
+            {
+                System.Windows.Forms.MessageBox.Show("未选中任何模型!");
+                return;
+            }
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             bool okview = false;
             IList<UIView> uiviews = uidoc.GetOpenUIViews();
@@ -855,7 +872,7 @@ namespace PlaneDe_Rev
                         {
                             if (para.AsString() != null)
                             {
-                                if (para.AsString().Contains(plane_001001.ModelRelate[i].ModelId.ToString()))
+                                if (MyProjectInfo.CSimProject_Rev.IfInModel(l1, new[] { plane_001001.ModelRelate[i].ModelId }))
                                 {
                                     okmodel = true;
                                     break;
@@ -1090,6 +1107,11 @@ namespace PlaneDe_Rev
         {
 
             int i = dataGrid.SelectedIndex;
+            if (i < 0)
+            {
+                System.Windows.Forms.MessageBox.Show("未选中任何模型!");
+                return;
+            }
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             bool okview = false;
             IList<UIView> uiviews = uidoc.GetOpenUIViews();
@@ -1124,7 +1146,7 @@ namespace PlaneDe_Rev
                         {
                             if (para.AsString() != null)
                             {
-                                if (para.AsString().Contains(plane_001001.ModelRelate[i].ModelId.ToString()))
+                                if (MyProjectInfo.CSimProject_Rev.IfInModel(l1, new[] { plane_001001.ModelRelate[i].ModelId }))
                                 {
                                     okmodel = true;
                                     break;

@@ -237,9 +237,17 @@ namespace PlaneDe_Rev
             {
                 if (MatchCADEvent.OperaType == 0)
                 {
+                    try
+                    {
+                        MatchCADEvent.maxDist = Convert.ToDouble(textBox4.Text);
+                        MatchCADEvent.maxAng = Convert.ToDouble(textBox5.Text);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("请输入正确的距离及角度！");
+                        return;
+                    }
                     MatchCADEvent.OperaType = 7;
-                    MatchCADEvent.maxDist = Convert.ToDouble(textBox4.Text);
-                    MatchCADEvent.maxAng = Convert.ToDouble(textBox5.Text);
                     MatchCADEvent.boxStr.Str4 = textBox.Text;
                     eventHandler.Raise();
                 }

@@ -161,7 +161,7 @@ namespace MyIUpdater
 
                    
                     var gg1 = new FilteredElementCollector(doc);
-                    FamilyInstanceFilter famFilter1 = new FamilyInstanceFilter(doc, new ElementId(1188496));// 按族类型
+                    ElementClassFilter famFilter1 = new ElementClassFilter(typeof(FamilyInstance));// 按族类型名称
                     gg1.WherePasses(famFilter1);
                     foreach (Element qq in gg1)
                     {
@@ -175,7 +175,7 @@ namespace MyIUpdater
                             }
 
                         }
-                        if (SecName == EdgeCode)
+                        if (SecName == EdgeCode && mm.Name == "L字形_详图_边缘构件")
                         {
                             foreach (Parameter ii in mm.Parameters)
                             {

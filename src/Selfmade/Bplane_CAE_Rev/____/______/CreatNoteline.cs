@@ -39,7 +39,14 @@ namespace PlaneDe_Rev
                 trans1.Commit();
             }
             uiapp.Application.DocumentChanged += new EventHandler<DocumentChangedEventArgs>(DocumentChangedForSomething);
-            uidoc.PromptForFamilyInstancePlacement(notelineFamily);
+            try
+            {
+                uidoc.PromptForFamilyInstancePlacement(notelineFamily);
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+            {
+                //Esc结束放置
+            }
             uiapp.Application.DocumentChanged -= new EventHandler<DocumentChangedEventArgs>(DocumentChangedForSomething);
             using (Transaction trans2 = new Transaction(doc, "注释线调整"))
             {
