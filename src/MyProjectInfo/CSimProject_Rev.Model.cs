@@ -136,7 +136,7 @@ namespace MyProjectInfo
         internal static bool IfInModel(Element e, IEnumerable<int> modelIdList)
         {
             string ids = ModelIds(e);
-            return ids != null && modelIdList.Any(id => Regex.Split(ids, @"\D+").Contains(id.ToString()));
+            return ids != null && Regex.Split(ids, @"\D+").Intersect(modelIdList.Select(id => id.ToString())).Any();
         }
 
         /// <summary>
