@@ -68,7 +68,7 @@ namespace PlaneDe_Rev.Tests
                 t.Commit();
             }
 
-            // 如plane005.cs同步轴网(变更)
+            // 如PLANE005001_Wpf.xaml.cs同步轴网(变更)
             CSimProject_Rev oProject = new CSimProject_Rev(CommandData), tProject = new CSimProject_Rev(CommandData);
             oProject.GetAxisInfo_Rev(link);
             Transform transArr = Transform.CreateTranslation(new XYZ(10, 0, 0));
