@@ -101,9 +101,9 @@ namespace PlaneDe_Rev
 
                         ModelPath revitLinkPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(LnkPath);
 
-                        RevitLinkOptions revitlinkoptions_009 = new RevitLinkOptions(true);
+                        RevitLinkOptions revitLinkOptions = new RevitLinkOptions(true);
 
-                        LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitlinkoptions_009);
+                        LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitLinkOptions);
                         RevitLinkInstance revitLinkInstance = RevitLinkInstance.Create(doc, linkloadResult.ElementId);
 
                         trans.Commit();
@@ -332,9 +332,9 @@ namespace PlaneDe_Rev
 
                                 ModelPath revitLinkPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(LnkPath);
 
-                                RevitLinkOptions revitlinkoptions_009 = new RevitLinkOptions(true);
+                                RevitLinkOptions revitLinkOptions = new RevitLinkOptions(true);
 
-                                LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitlinkoptions_009);
+                                LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitLinkOptions);
                                 RevitLinkInstance revitLinkInstance1 = RevitLinkInstance.Create(doc, linkloadResult.ElementId);
 
                                 trans.Commit();
@@ -589,9 +589,9 @@ namespace PlaneDe_Rev
 
                                 ModelPath revitLinkPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(LnkPath);
 
-                                RevitLinkOptions revitlinkoptions_009 = new RevitLinkOptions(true);
+                                RevitLinkOptions revitLinkOptions = new RevitLinkOptions(true);
 
-                                LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitlinkoptions_009);
+                                LinkLoadResult linkloadResult = RevitLinkType.Create(doc, revitLinkPath, revitLinkOptions);
                                 RevitLinkInstance revitLinkInstance1 = RevitLinkInstance.Create(doc, linkloadResult.ElementId);
 
                                 trans.Commit();
