@@ -521,9 +521,9 @@ namespace PlaneDe_Rev
                             {
                                 //求标高
                                 List<Level> viewLevelList = new List<Level>();
-                                FilteredElementCollector filter_Wall2 = new FilteredElementCollector(doc);
-                                IList<Element> levels2 = filter_Wall2.OfClass(typeof(Autodesk.Revit.DB.Level)).ToElements();
-                                foreach (var l in levels2)
+                                FilteredElementCollector filter_Level = new FilteredElementCollector(doc);
+                                IList<Element> levels = filter_Level.OfClass(typeof(Autodesk.Revit.DB.Level)).ToElements();
+                                foreach (var l in levels)
                                 {
                                     viewLevelList.Add(l as Autodesk.Revit.DB.Level);
                                 }
@@ -1115,9 +1115,9 @@ namespace PlaneDe_Rev
                                     {
                                         //求标高
                                         List<Level> viewLevelList = new List<Level>();
-                                        FilteredElementCollector filter_Wall2 = new FilteredElementCollector(doc);
-                                        IList<Element> levels2 = filter_Wall2.OfClass(typeof(Autodesk.Revit.DB.Level)).ToElements();
-                                        foreach (var l in levels2)
+                                        FilteredElementCollector filter_Level = new FilteredElementCollector(doc);
+                                        IList<Element> levels = filter_Level.OfClass(typeof(Autodesk.Revit.DB.Level)).ToElements();
+                                        foreach (var l in levels)
                                         {
                                             viewLevelList.Add(l as Autodesk.Revit.DB.Level);
                                         }
