@@ -696,53 +696,53 @@ namespace PlaneDe_Rev
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.Line")
                                             {
                                                 Line line = gobj as Line;
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(line.GetEndPoint(0));
                                                 XYZ p2 = trf.OfPoint(line.GetEndPoint(1));
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
-                                                Axis11.IsCurved = false;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.IsCurved = false;
 
-                                                AxL.Add(Axis11);
+                                                AxL.Add(cadAxis);
                                             }
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.Arc")
                                             {
                                                 Arc arc = gobj as Arc;
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(arc.GetEndPoint(0));
                                                 XYZ p2 = trf.OfPoint(arc.GetEndPoint(1));
                                                 XYZ p3 = trf.OfPoint(arc.Evaluate(0.5, true));
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
 
 
-                                                Axis11.PtOnArc.x = p3.X * 304.8;
-                                                Axis11.PtOnArc.y = p3.Y * 304.8;
-                                                Axis11.IsCurved = true;
-                                                AxL.Add(Axis11);
+                                                cadAxis.PtOnArc.x = p3.X * 304.8;
+                                                cadAxis.PtOnArc.y = p3.Y * 304.8;
+                                                cadAxis.IsCurved = true;
+                                                AxL.Add(cadAxis);
 
                                             }
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.PolyLine")
                                             {
                                                 PolyLine polyLine = gobj as PolyLine;
                                                 IList<XYZ> iPoly = polyLine.GetCoordinates();
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(iPoly.First());
                                                 XYZ p2 = trf.OfPoint(iPoly.Last());
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
-                                                Axis11.IsCurved = false;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.IsCurved = false;
 
-                                                AxL.Add(Axis11);
+                                                AxL.Add(cadAxis);
                                             }
                                         }
                                     }
@@ -983,36 +983,36 @@ namespace PlaneDe_Rev
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.Line")
                                             {
                                                 Line line = gobj as Line;
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(line.GetEndPoint(0));
                                                 XYZ p2 = trf.OfPoint(line.GetEndPoint(1));
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
-                                                Axis11.IsCurved = false;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.IsCurved = false;
 
-                                                AxL.Add(Axis11);
+                                                AxL.Add(cadAxis);
                                             }
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.Arc")
                                             {
                                                 Arc arc = gobj as Arc;
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(arc.GetEndPoint(0));
                                                 XYZ p2 = trf.OfPoint(arc.GetEndPoint(1));
                                                 XYZ p3 = trf.OfPoint(arc.Evaluate(0.5, true));
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
 
 
-                                                Axis11.PtOnArc.x = p3.X * 304.8;
-                                                Axis11.PtOnArc.y = p3.Y * 304.8;
-                                                Axis11.IsCurved = true;
-                                                AxL.Add(Axis11);
+                                                cadAxis.PtOnArc.x = p3.X * 304.8;
+                                                cadAxis.PtOnArc.y = p3.Y * 304.8;
+                                                cadAxis.IsCurved = true;
+                                                AxL.Add(cadAxis);
 
                                             }
                                             else if (gobj.GetType().ToString() == "Autodesk.Revit.DB.PolyLine")
@@ -1021,17 +1021,17 @@ namespace PlaneDe_Rev
                                                 IList<XYZ> iPoly = polyLine.GetCoordinates();
 
 
-                                                MyProjectInfo.CSimAxis_Rev Axis11 = new MyProjectInfo.CSimAxis_Rev();
+                                                MyProjectInfo.CSimAxis_Rev cadAxis = new MyProjectInfo.CSimAxis_Rev();
                                                 XYZ p1 = trf.OfPoint(iPoly.First());
                                                 XYZ p2 = trf.OfPoint(iPoly.Last());
 
-                                                Axis11.Axis.Stx = p1.X * 304.8;
-                                                Axis11.Axis.Sty = p1.Y * 304.8;
-                                                Axis11.Axis.Endx = p2.X * 304.8;
-                                                Axis11.Axis.Endy = p2.Y * 304.8;
-                                                Axis11.IsCurved = false;
+                                                cadAxis.Axis.Stx = p1.X * 304.8;
+                                                cadAxis.Axis.Sty = p1.Y * 304.8;
+                                                cadAxis.Axis.Endx = p2.X * 304.8;
+                                                cadAxis.Axis.Endy = p2.Y * 304.8;
+                                                cadAxis.IsCurved = false;
 
-                                                AxL.Add(Axis11);
+                                                AxL.Add(cadAxis);
                                             }
                                         }
                                     }
