@@ -880,7 +880,7 @@ namespace PlaneDe_Rev
                                 DWGImportOptions dwgImportOption = new DWGImportOptions();
                                 dwgImportOption.AutoCorrectAlmostVHLines = true;
 
-                                ElementId eid = null;
+                                ElementId eid;
                                 doc.Link(CADLinkPath, dwgImportOption, doc.ActiveView, out eid);
 
                                 ImportInstance ImportInst = doc.GetElement(eid) as ImportInstance;
@@ -1202,7 +1202,7 @@ namespace PlaneDe_Rev
                                 DWGImportOptions dwgImportOption = new DWGImportOptions();
                                 dwgImportOption.AutoCorrectAlmostVHLines = true;
 
-                                ElementId eid = null;
+                                ElementId eid;
                                 doc.Link(CADLinkPath, dwgImportOption, doc.ActiveView, out eid);
 
                                 ImportInstance ImportInst = doc.GetElement(eid) as ImportInstance;
