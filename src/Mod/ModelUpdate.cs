@@ -637,16 +637,16 @@ namespace PlaneDe_Rev
                             ElementId ViewPlan_S = null;
                             ElementId ViewPlan_B = null;
                             
-                            IList<Element> levels2 = collector3.OfClass(typeof(Autodesk.Revit.DB.ViewPlan)).ToElements();
-                            foreach (Element LV in levels2)
+                            IList<Element> allPlans = collector3.OfClass(typeof(Autodesk.Revit.DB.ViewPlan)).ToElements();
+                            foreach (Element plan in allPlans)
                             {
-                                if (LV.Name == "模板平面")
+                                if (plan.Name == "模板平面")
                                 {
-                                    ViewPlan_S = LV.Id;
+                                    ViewPlan_S = plan.Id;
                                 }
-                                if (LV.Name == "墙柱提资平面")
+                                if (plan.Name == "墙柱提资平面")
                                 {
-                                    ViewPlan_B = LV.Id;
+                                    ViewPlan_B = plan.Id;
                                 }
                                 if (ViewPlan_S!=null&& ViewPlan_B!=null) { break; }
                             }
