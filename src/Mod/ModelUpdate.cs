@@ -655,14 +655,14 @@ namespace PlaneDe_Rev
                             
                             try
                             {
-                                int k1 = 1;
+                                int chosenFloorNo = 1;
                                 for (int j = 1; j <= myProjecct.FloorNum_Rev; j++)
                                 {
                                     if (projectInfo.ModeFloorName[j - 1].IfChoose)
                                     {
-                                        myProjecct.MyWinPro.ProSet(Math.Max(100 * k1 / projectInfo.BeChooseFloors.Count, 1), true, "正在创建各层视图(" + k1.ToString() + "/" + projectInfo.BeChooseFloors.Count.ToString() + ")......");
+                                        myProjecct.MyWinPro.ProSet(Math.Max(100 * chosenFloorNo / projectInfo.BeChooseFloors.Count, 1), true, "正在创建各层视图(" + chosenFloorNo.ToString() + "/" + projectInfo.BeChooseFloors.Count.ToString() + ")......");
                                         System.Windows.Forms.Application.DoEvents();
-                                        k1++;
+                                        chosenFloorNo++;
                                         int ExistSPlan_Enter = 0;
                                         int ExistBPlan_Enter = 0;
                                         foreach (ViewPlan vpnew in viewPlans)
@@ -826,8 +826,8 @@ namespace PlaneDe_Rev
                 TaskDialogResult tResult = taskDialog.Show();
                 if (TaskDialogResult.CommandLink1 == tResult)
                 {
-                    ModelRelate c1 = new ModelRelate();
-                    c1.Execute(commandData, ref message, elements);
+                    ModelRelate modelRelate = new ModelRelate();
+                    modelRelate.Execute(commandData, ref message, elements);
                 }
             }
             return Result.Cancelled;
