@@ -775,7 +775,7 @@ namespace PlaneDe_Rev
                         {
                             if (projectInfo.ModeFloorName[j - 1].IfChoose)
                             {
-                                MyuiDoc.ActiveView = (myProjecct.Floor_Rev[j].views_Rev[0] as View);
+                                MyuiDoc.ActiveView = myProjecct.Floor_Rev[j].views_Rev[0];
                                 UIactiveview.ZoomToFit();//缩放到合适大小
 
                                 UIactiveview.ZoomToFit();//缩放到合适大小
