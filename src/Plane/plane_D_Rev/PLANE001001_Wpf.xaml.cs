@@ -52,11 +52,11 @@ namespace PlaneDe_Rev
                     {
                         try
                         {
-                            int num = MyDataInterface.DATAInterface.GetFloorNum(plane_001001.ModelRelate[i]);
-                            if (num != plane_001001.ModeFloorName.Count)
+                            int floorCount = MyDataInterface.DATAInterface.GetFloorNum(plane_001001.ModelRelate[i]);
+                            if (floorCount != plane_001001.ModeFloorName.Count)
                             {
                                 plane_001001.ModeFloorName.Clear();
-                                for (int j = 0; j < num; j++)
+                                for (int j = 0; j < floorCount; j++)
                                 {
                                     MyProjectInfo.CSimModelRelateFloorInfo FloorInfo = new
                                     MyProjectInfo.CSimModelRelateFloorInfo();
@@ -510,10 +510,10 @@ namespace PlaneDe_Rev
 
                             try
                             {
-                                int num = MyDataInterface.DATAInterface.GetFloorNum(ModelRelateInfo);
+                                int floorCount = MyDataInterface.DATAInterface.GetFloorNum(ModelRelateInfo);
 
                                 plane_001001.ModeFloorName.Clear();
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < floorCount; i++)
                                 {
                                     MyProjectInfo.CSimModelRelateFloorInfo FloorInfo = new
                                     MyProjectInfo.CSimModelRelateFloorInfo();
@@ -589,11 +589,11 @@ namespace PlaneDe_Rev
                         plane_001001.ModelRelate[i].ModelType == "YJK")
                 {
 
-                    int num = MyDataInterface.DATAInterface.GetFloorNum(plane_001001.ModelRelate[i]);
+                    int floorCount = MyDataInterface.DATAInterface.GetFloorNum(plane_001001.ModelRelate[i]);
 
                     plane_001001.ModeFloorName.Clear();
 
-                    for (int j = 0; j < num; j++)
+                    for (int j = 0; j < floorCount; j++)
                     {
                         MyProjectInfo.CSimModelRelateFloorInfo FloorInfo = new
                         MyProjectInfo.CSimModelRelateFloorInfo();
@@ -693,10 +693,10 @@ namespace PlaneDe_Rev
 
                         if (ModelRelateInfo.IfActiv)
                         {
-                            int num = MyDataInterface.DATAInterface.GetFloorNum(ModelRelateInfo);
+                            int floorCount = MyDataInterface.DATAInterface.GetFloorNum(ModelRelateInfo);
 
                             plane_001001.ModeFloorName.Clear();
-                            for (int j = 0; j < num; j++)
+                            for (int j = 0; j < floorCount; j++)
                             {
                                 MyProjectInfo.CSimModelRelateFloorInfo FloorInfo = new
                                 MyProjectInfo.CSimModelRelateFloorInfo();
