@@ -99,7 +99,7 @@ namespace PlaneDe_Rev
         {
             //检查路径是否有效;
             string message = null;
-            int num = 0;
+            int invalidPath = 0;
             List<int> RemoveList = new List<int>();
 
             List<int> RemoveNullList = new List<int>();
@@ -137,12 +137,12 @@ namespace PlaneDe_Rev
                 if (plane_001001.ModelRelate[i].ModelPath != null && plane_001001.ModelRelate[i].ModelType == null)
                 {
                     message += "模型ID为[" + plane_001001.ModelRelate[i].ModelId.ToString() + "]的模型路径为无效路径！\r\n";
-                    num = 1;
+                    invalidPath = 1;
                     RemoveList.Add(i);
                 }
             }
 
-            if (num == 1)
+            if (invalidPath == 1)
             {
                 this.Visibility = System.Windows.Visibility.Hidden;
                 TaskDialog taskDialog = new TaskDialog("消息提醒");
@@ -179,12 +179,12 @@ namespace PlaneDe_Rev
             {
                 //区域发生变化;->删除区域内的内容;
                 {
-                    int num3 = 0;
+                    int processChosen = 0;
                     for (int i = 0; i < plane_001001.ModelRelate.Count; i++)
                     {
                         if (plane_001001.ModelRelate[i].ifNotUseBoundChange)
                         {
-                            if (num3 == 0)
+                            if (processChosen == 0)
                             {
 
                                 TaskDialog taskDialog = new TaskDialog("消息提醒");
@@ -197,7 +197,7 @@ namespace PlaneDe_Rev
 
                                 if (TaskDialogResult.CommandLink1 == tResult)
                                 {
-                                    num3++;
+                                    processChosen++;
                                     i = plane_001001.ModelRelate.Count + 2;
                                 }
 
@@ -206,7 +206,7 @@ namespace PlaneDe_Rev
                         }
                     }
                     //根据类型删除;
-                    if (num3 != 0)
+                    if (processChosen != 0)
                     {
                         this.Visibility = System.Windows.Visibility.Hidden;
                         UIDocument uidoc = commandData.Application.ActiveUIDocument;
@@ -402,7 +402,7 @@ namespace PlaneDe_Rev
                                                     }
                                                     for (int k = 1; k <= SimProject_Rev_01.Floor_Rev[j].PlateNum_Rev; k++)
                                                     {
-                                                        int num2 = 0;
+                                                        int insideEdgeCount = 0;
                                                         for (int ll = 0; ll < SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList.Count; ll++)
                                                         {
                                                             if (plane_001001.ModelRelate[i].NotUseBoundList[ii].
@@ -412,11 +412,11 @@ namespace PlaneDe_Rev
                                                                                      IfIn(new XYZ(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList[ll].Endx / 304.8,
                                                                                          SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList[ll].Endy / 304.8, 0)))
                                                             {
-                                                                num2++;
+                                                                insideEdgeCount++;
                                                             }
                                                         }
 
-                                                        if (num2 == SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList.Count)
+                                                        if (insideEdgeCount == SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].OutLineList.Count)
                                                         {
                                                             deleteIds.Add(SimProject_Rev_01.Floor_Rev[j].Plate_Rev[k].PlateElement.Id);
                                                         }
@@ -898,18 +898,18 @@ namespace PlaneDe_Rev
                     taskDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink3, "【取消并退出】");
 
                     TaskDialogResult tResult = taskDialog.Show();
-                    int num = -1;
+                    int boundType = -1;
                     if (TaskDialogResult.CommandLink1 == tResult)
                     {
-                        num = 1;
+                        boundType = 1;
                     }
                     else if (TaskDialogResult.CommandLink2 == tResult)
                     {
-                        num = 2;
+                        boundType = 2;
                     }
 
 
-                    if (num > 0)
+                    if (boundType > 0)
                     {
                         //开始;        
 
@@ -963,7 +963,7 @@ namespace PlaneDe_Rev
                                         DetailCurve myline = doc.Create.NewDetailCurve(doc.ActiveView, Autodesk.Revit.DB.Line.CreateBound(point1, point2));
                                         CreateBound.BoundCurve.Add(myline);
 
-                                        MyFunction.Function.DetailCurveStyle(doc, num, ref myline);
+                                        MyFunction.Function.DetailCurveStyle(doc, boundType, ref myline);
 
                                         trans.Commit();
                                     }
@@ -985,12 +985,12 @@ namespace PlaneDe_Rev
                                             DetailCurve myline = doc.Create.NewDetailCurve(doc.ActiveView, Autodesk.Revit.DB.Line.CreateBound(CreateBound.NotUseBound.First(), CreateBound.NotUseBound.Last()));
                                             CreateBound.BoundCurve.Add(myline);
 
-                                            MyFunction.Function.DetailCurveStyle(doc, num, ref myline);
+                                            MyFunction.Function.DetailCurveStyle(doc, boundType, ref myline);
 
                                             trans.Commit();
                                         }
 
-                                        CreateBound.Type = num;
+                                        CreateBound.Type = boundType;
                                         plane_001001.ModelRelate[i].NotUseBoundList.Add(CreateBound);
                                         CreateBound = new MyClass.CMyNotUseBound();
 
@@ -1005,7 +1005,7 @@ namespace PlaneDe_Rev
                                             DetailCurve myline = doc.Create.NewDetailCurve(doc.ActiveView, Autodesk.Revit.DB.Line.CreateBound(CreateBound.NotUseBound.Last(), point1));
                                             CreateBound.BoundCurve.Add(myline);
 
-                                            MyFunction.Function.DetailCurveStyle(doc, num, ref myline);
+                                            MyFunction.Function.DetailCurveStyle(doc, boundType, ref myline);
 
                                             trans.Commit();
                                         }
