@@ -253,9 +253,9 @@ namespace PlaneDe_Rev
                                 MyProjectInfo.CSimProject_Rev SimProject_Rev_01 = new MyProjectInfo.CSimProject_Rev(commandData);
 
                                 SimProject_Rev_01.MyWinPro = new MyWindows.TheWindows(myrec);
-                                IntPtr mainWindow2 = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                                MyClass.WindowWrapper wrapper2 = new MyClass.WindowWrapper(mainWindow2);
-                                SimProject_Rev_01.MyWinPro.Show(wrapper2);
+                                IntPtr mainWindow = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+                                MyClass.WindowWrapper wrapper = new MyClass.WindowWrapper(mainWindow);
+                                SimProject_Rev_01.MyWinPro.Show(wrapper);
 
 
 
@@ -286,8 +286,8 @@ namespace PlaneDe_Rev
                                         HashSet<ElementId> deleteIds = new HashSet<ElementId>();
                                         for (int ii = 0; ii < plane_001001.ModelRelate[i].NotUseBoundList.Count; ii++)
                                         {
-                                            string mess_01 = "正在删除无效区域范围内的构件(" + (ii + 1).ToString() + "/" + plane_001001.ModelRelate[i].NotUseBoundList.Count.ToString() + ")";
-                                            SimProject_Rev_01.MyWinPro.ProSet(Math.Max(100 * (ii + 1) / (plane_001001.ModelRelate[i].NotUseBoundList.Count), 1), true, mess_01);
+                                            string progressMessage = "正在删除无效区域范围内的构件(" + (ii + 1).ToString() + "/" + plane_001001.ModelRelate[i].NotUseBoundList.Count.ToString() + ")";
+                                            SimProject_Rev_01.MyWinPro.ProSet(Math.Max(100 * (ii + 1) / (plane_001001.ModelRelate[i].NotUseBoundList.Count), 1), true, progressMessage);
                                             System.Windows.Forms.Application.DoEvents();
 
 
@@ -1277,9 +1277,9 @@ namespace PlaneDe_Rev
             {
                 if (plane_001001.ModelRelate[i].ModelPath != null && plane_001001.ModelRelate[i].ModelType != null)
                 {
-                    PLANE001001sub001_Wpf plane001001_1__Win = new
+                    PLANE001001sub001_Wpf offsetWin = new
                       PLANE001001sub001_Wpf(doc, commandData, ref plane_001001, this, i);
-                    plane001001_1__Win.ShowDialog();
+                    offsetWin.ShowDialog();
                 }
 
 
@@ -1299,9 +1299,9 @@ namespace PlaneDe_Rev
 
         private void button01_Click(object sender, RoutedEventArgs e)
         {
-            PLANE001001sub003_Wpf plane001001_3__Win = new
+            PLANE001001sub003_Wpf advancedWin = new
                      PLANE001001sub003_Wpf(commandData, plane_001001);
-            plane001001_3__Win.ShowDialog();
+            advancedWin.ShowDialog();
         }
 
 
