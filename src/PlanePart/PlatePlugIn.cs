@@ -270,7 +270,7 @@ namespace PlaneDe_Rev
                         continue;
                     }
                     int IntersectionCount = 0;
-                    List<int> INter = new List<int>();
+                    List<int> crossIndexes = new List<int>();
                     for (int i = 0; i < PArr.Length; i++)
                     {
 
@@ -285,17 +285,17 @@ namespace PlaneDe_Rev
                         if (PlateLine.Isintersect(PArr[i], PArr[SelectedInd], 0.01, 10000, 0.5) == 1)
                         {
                             IntersectionCount += 1;
-                            INter.Add(i);
+                            crossIndexes.Add(i);
                         }
 
                     }
                     List<PlatePoint> IntersectPlatePoint = new List<PlatePoint>();
                     if (IntersectionCount == 2)
                     {
-                        for (int i = 0; i < INter.Count; i++)
+                        for (int i = 0; i < crossIndexes.Count; i++)
                         {
 
-                            int index1 = INter[i];
+                            int index1 = crossIndexes[i];
                             PlatePoint CrossP1 = PlateLine.GetIntersection(CL, PArr[index1], 10000);
                             if (CrossP1 != null)
                             {
@@ -334,9 +334,9 @@ namespace PlaneDe_Rev
                                 if (_curveLine != null)
                                 {
                                     int IsMindifyPlate = 0;
-                                    for (int i = 0; i < INter.Count; i++)
+                                    for (int i = 0; i < crossIndexes.Count; i++)
                                     {
-                                        if (Ind == INter[i])
+                                        if (Ind == crossIndexes[i])
                                         {
                                             IsMindifyPlate += 1;
                                             break;
@@ -603,7 +603,7 @@ namespace PlaneDe_Rev
                         continue;
                     }
                     int IntersectionCount = 0;
-                    List<int> INter = new List<int>();
+                    List<int> crossIndexes = new List<int>();
                     for (int i = 0; i < PArr.Length; i++)
                     {
 
@@ -618,7 +618,7 @@ namespace PlaneDe_Rev
                         if (PlateLine.Isintersect(PArr[i], PArr[SelectedInd], 0.01, 10000, 0.5) == 1)
                         {
                             IntersectionCount += 1;
-                            INter.Add(i);
+                            crossIndexes.Add(i);
                         }
 
                     }
@@ -634,9 +634,9 @@ namespace PlaneDe_Rev
                         }
                         CLNEW = CLNEW + PlateVector* (width / 2-100 / 3048.0);
                         
-                        for (int i = 0; i < INter.Count; i++)
+                        for (int i = 0; i < crossIndexes.Count; i++)
                         {
-                            int index1 = INter[i];
+                            int index1 = crossIndexes[i];
                             PlatePoint CrossP1 = PlateLine.GetIntersection(CLNEW, PArr[index1], 10000);
                             if (CrossP1 != null)
                             {
@@ -675,9 +675,9 @@ namespace PlaneDe_Rev
                                 if (_curveLine != null)
                                 {
                                     int IsMindifyPlate = 0;
-                                    for (int i = 0; i < INter.Count; i++)
+                                    for (int i = 0; i < crossIndexes.Count; i++)
                                     {
-                                        if (Ind == INter[i])
+                                        if (Ind == crossIndexes[i])
                                         {
                                             IsMindifyPlate += 1;
                                             break;
