@@ -165,8 +165,8 @@ namespace PlaneDe_Rev
                         continue;
                     }
 
-                    SinglePlate SFJ = new SinglePlate();
-                    SFJ.plateId = plate.Id;
+                    SinglePlate singlePlate = new SinglePlate();
+                    singlePlate.plateId = plate.Id;
 
                     ICollection<ElementId> collectionId;
                     Transaction tran1 = new Transaction(doc);
@@ -495,8 +495,8 @@ namespace PlaneDe_Rev
                         continue;
                     }
 
-                    SinglePlate SFJ = new SinglePlate();
-                    SFJ.plateId = plate.Id;
+                    SinglePlate singlePlate = new SinglePlate();
+                    singlePlate.plateId = plate.Id;
 
                     ICollection<ElementId> collectionId;
                     Transaction tran1 = new Transaction(doc);
