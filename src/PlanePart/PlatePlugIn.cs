@@ -208,7 +208,7 @@ namespace PlaneDe_Rev
 
                         if (LMArr[i] != null)
                         {
-                            LocationCurve _location = (LMArr[i] as Element).Location as LocationCurve;
+                            LocationCurve _location = LMArr[i].Location as LocationCurve;
                             Autodesk.Revit.DB.Line _curveLine = _location.Curve as Autodesk.Revit.DB.Line;
                             if (_curveLine != null)
                             {
@@ -538,7 +538,7 @@ namespace PlaneDe_Rev
 
                         if (LMArr[i] != null)
                         {
-                            LocationCurve _location = (LMArr[i] as Element).Location as LocationCurve;
+                            LocationCurve _location = LMArr[i].Location as LocationCurve;
                             Autodesk.Revit.DB.Line _curveLine = _location.Curve as Autodesk.Revit.DB.Line;
                             if (_curveLine != null)
                             {
