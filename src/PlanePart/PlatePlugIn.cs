@@ -743,8 +743,7 @@ namespace PlaneDe_Rev
         public bool AllowElement(Element elem)
         {
             int judge = 0;
-            Autodesk.Revit.DB.Floor floor = null;
-            floor = elem as Autodesk.Revit.DB.Floor;
+            Autodesk.Revit.DB.Floor floor = elem as Autodesk.Revit.DB.Floor;
             if (floor != null)
             {
                 if (!floor.Name.Contains("挑"))
