@@ -37,11 +37,11 @@ namespace PlaneDe_Rev
 
         private void button12_Click(object sender, RoutedEventArgs e)
         {
-            int num = dataGrid.SelectedIndex;
-            if (num >= 0)
+            int index = dataGrid.SelectedIndex;
+            if (index >= 0)
             {
-                Plane002001.SeedRegulationList.RemoveAt(num);
-                dataGrid.SelectedIndex = System.Math.Min(num, Plane002001.SeedRegulationList.Count - 1);
+                Plane002001.SeedRegulationList.RemoveAt(index);
+                dataGrid.SelectedIndex = System.Math.Min(index, Plane002001.SeedRegulationList.Count - 1);
                 dataGrid.Focus();
             }
             else

@@ -37,8 +37,8 @@ namespace PlaneDe_Rev
 
         private void mybutton_Click(object sender, RoutedEventArgs e)
         {
-            int num = dataGrid.SelectedIndex;
-            if (num >= 0)
+            int index = dataGrid.SelectedIndex;
+            if (index >= 0)
             {
                 var FileDig = new System.Windows.Forms.OpenFileDialog //打开文件
                 {
@@ -49,18 +49,18 @@ namespace PlaneDe_Rev
                 if (FileDig.ShowDialog().ToString() == "OK")
                 {
                     //参数 = 窗口 -> 文本框.Text （注意修改相应的数据）
-                    Plane003001.TextInfoList[num].TextPath = FileDig.FileName;
+                    Plane003001.TextInfoList[index].TextPath = FileDig.FileName;
                 }
             }
         }
 
         private void mybutton_Click_1(object sender, RoutedEventArgs e)
         {
-            int num = dataGrid.SelectedIndex;
-            if (num >= 0)
+            int index = dataGrid.SelectedIndex;
+            if (index >= 0)
             {
                 this.Close();
-                MyFunction.Function.PlaceText(doc, uidoc, Plane003001.TextInfoList[num].TextPath);
+                MyFunction.Function.PlaceText(doc, uidoc, Plane003001.TextInfoList[index].TextPath);
             }
         }
 
@@ -73,11 +73,11 @@ namespace PlaneDe_Rev
 
         private void button12_Click(object sender, RoutedEventArgs e)
         {
-            int num = dataGrid.SelectedIndex;
-            if (num >= 0)
+            int index = dataGrid.SelectedIndex;
+            if (index >= 0)
             {
-                Plane003001.TextInfoList.RemoveAt(num);
-                if (num > Plane003001.TextInfoList.Count - 1)
+                Plane003001.TextInfoList.RemoveAt(index);
+                if (index > Plane003001.TextInfoList.Count - 1)
                 {
                     if (Plane003001.TextInfoList.Count - 1 >= 0)
                         dataGrid.SelectedIndex = Plane003001.TextInfoList.Count - 1;
@@ -85,7 +85,7 @@ namespace PlaneDe_Rev
                 }
                 else
                 {
-                    dataGrid.SelectedIndex = num;
+                    dataGrid.SelectedIndex = index;
                     dataGrid.Focus();
                 }
             }
