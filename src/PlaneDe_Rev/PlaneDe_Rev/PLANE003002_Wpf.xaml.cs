@@ -17,7 +17,7 @@ namespace PlaneDe_Rev
     public partial class PLANE003002_Wpf : Window
     {
         private MatchCADEvent MatchCADEvent = null;//赋值 匹配CAD平面外部事件
-        private ExternalEvent eventHandler = null;//赋值 匹配CAD平面外部事件
+        private ExternalEvent externalEvent = null;//赋值 匹配CAD平面外部事件
 
         public Document doc;
         public ExternalCommandData commandData;
@@ -27,7 +27,7 @@ namespace PlaneDe_Rev
             doc = Doc;
             commandData = CommandData;
             MatchCADEvent = new MatchCADEvent(CommandData, Doc);
-            eventHandler = ExternalEvent.Create(MatchCADEvent);
+            externalEvent = ExternalEvent.Create(MatchCADEvent);
             MatchCADEvent.boxStr.Str4 = Function.GetActiveViewCADLinkPath(Doc);
             this.Top = Rec.Top;
             this.Left = Rec.Left;
@@ -116,7 +116,7 @@ namespace PlaneDe_Rev
                 if (MatchCADEvent.OperaType == 0)
                 {
                     MatchCADEvent.OperaType = 3;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -136,7 +136,7 @@ namespace PlaneDe_Rev
                 if (MatchCADEvent.OperaType == 0)
                 {
                     MatchCADEvent.OperaType = 4;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -156,7 +156,7 @@ namespace PlaneDe_Rev
                 if (MatchCADEvent.OperaType == 0)
                 {
                     MatchCADEvent.OperaType = 5;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -177,7 +177,7 @@ namespace PlaneDe_Rev
                 {
                     MatchCADEvent.OperaType = 1;
                     MatchCADEvent.boxStr.Str4 = textBox.Text;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace PlaneDe_Rev
                 {
                     MatchCADEvent.OperaType = 2;
                     MatchCADEvent.boxStr.Str4 = textBox.Text;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace PlaneDe_Rev
                 if (MatchCADEvent.OperaType == 0)
                 {
                     MatchCADEvent.OperaType = 6;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace PlaneDe_Rev
                     }
                     MatchCADEvent.OperaType = 7;
                     MatchCADEvent.boxStr.Str4 = textBox.Text;
-                    eventHandler.Raise();
+                    externalEvent.Raise();
                 }
                 else
                 {
