@@ -145,44 +145,44 @@ namespace PlaneDe_Rev
             }
         }
 
-        private void SetprogressBar(double proMax, double proMin, string speed = null)
+        private void SetprogressBar(double proMax, double proValue, string speed = null)
         {
 
             if (this.Dispatcher.Thread != Thread.CurrentThread)
             {
-                this.Dispatcher.Invoke(new SetprogressBarHandle(SetprogressBar), proMax, proMin, speed);
+                this.Dispatcher.Invoke(new SetprogressBarHandle(SetprogressBar), proMax, proValue, speed);
                 return;
             }
             else
             {
-                string cc = null;
-                string bb = null;
+                string totalText = null;
+                string doneText = null;
 
                 if (proMax / 1024 / 1024 >= 1)
                 {
-                    cc = (proMax / 1024 / 1024).ToString("f2") + "MB";
+                    totalText = (proMax / 1024 / 1024).ToString("f2") + "MB";
                 }
                 else
                 {
-                    cc = (proMax / 1024).ToString("f1") + "KB";
+                    totalText = (proMax / 1024).ToString("f1") + "KB";
                 }
 
-                if (proMin / 1024 / 1024 >= 1)
+                if (proValue / 1024 / 1024 >= 1)
                 {
-                    bb = (proMin / 1024 / 1024).ToString("f2") + "MB";
+                    doneText = (proValue / 1024 / 1024).ToString("f2") + "MB";
                 }
                 else
                 {
-                    bb = (proMin / 1024).ToString("f1") + "KB";
+                    doneText = (proValue / 1024).ToString("f1") + "KB";
                 }
 
-                this.textBlock1.Text = "当前传输文件大小：" + cc + ",已完成:" + bb + ",进度：" + (100 * proMin / proMax).ToString("f0") + "%,速率：" + speed + "......";
-                this.progressBar.Value = 100 * proMin / proMax;
+                this.textBlock1.Text = "当前传输文件大小：" + totalText + ",已完成:" + doneText + ",进度：" + (100 * proValue / proMax).ToString("f0") + "%,速率：" + speed + "......";
+                this.progressBar.Value = 100 * proValue / proMax;
 
             }
         }
         delegate void SettextBlockHandle(string str);
-        delegate void SetprogressBarHandle(double proMax, double proMin, string speed = null);
+        delegate void SetprogressBarHandle(double proMax, double proValue, string speed = null);
         private void button_Click(object sender, RoutedEventArgs e)
         {
             ifRevit = checkBox.IsChecked.Value;
