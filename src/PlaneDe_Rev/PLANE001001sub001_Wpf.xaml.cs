@@ -160,14 +160,13 @@ namespace PlaneDe_Rev
                         FilteredElementCollector clevel3 = new FilteredElementCollector(doc);
                         IList<Element> viewList = clevel3.OfClass(typeof(ViewPlan)).ToElements();
                         bool ifView = false;
-                        string viewName = null;
-                        viewName = "#$临_时#简_图#$-" + (Convert.ToDouble(simProject_Rev.Floor[1].FloorLev) / 1000).ToString("F3");
+                        string viewName = "#$临_时#简_图#$-" + (Convert.ToDouble(simProject_Rev.Floor[1].FloorLev) / 1000).ToString("F3");
 
                         foreach (ViewPlan item in viewList)
                         {
                             if (item.Name == viewName)
                             {
-                                simProject_Rev.Floor[1].view_Rev = item as ViewPlan;
+                                simProject_Rev.Floor[1].view_Rev = item;
                                 ifView = true;
                                 break;
                             }
@@ -202,17 +201,14 @@ namespace PlaneDe_Rev
                     {
                         tran.Start();
 
-                        FamilySymbol SimWallSymbol = null;
                         ElementId SimWally = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构墙_简图", "结构墙_简图")).Id;
-                        SimWallSymbol = doc.GetElement(SimWally) as FamilySymbol;
+                        FamilySymbol SimWallSymbol = doc.GetElement(SimWally) as FamilySymbol;
 
-                        FamilySymbol SimBeamSymbol = null;
                         ElementId SimBeamy = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构梁_简图", "结构梁_简图")).Id;
-                        SimBeamSymbol = doc.GetElement(SimBeamy) as FamilySymbol;
+                        FamilySymbol SimBeamSymbol = doc.GetElement(SimBeamy) as FamilySymbol;
 
-                        FamilySymbol SimColumnSymbol = null;
                         ElementId SimColumny = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构柱_简图", "结构柱_简图")).Id;
-                        SimColumnSymbol = doc.GetElement(SimColumny) as FamilySymbol;
+                        FamilySymbol SimColumnSymbol = doc.GetElement(SimColumny) as FamilySymbol;
 
                         //创建墙
                         for (int j = 1; j <= simProject_Rev.Floor[1].WallNum; j++)
