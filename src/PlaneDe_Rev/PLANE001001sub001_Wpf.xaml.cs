@@ -99,8 +99,8 @@ namespace PlaneDe_Rev
               
                 Autodesk.Revit.DB.Rectangle Rec = MyFunction.Function.GetWindowRectangle(commandData);             
                 simProject_Rev.MyWinPro = new MyWindows.TheWindows(Rec);
-                IntPtr dnwd=System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                MyClass.WindowWrapper revit_hwnd = new MyClass.WindowWrapper(dnwd);
+                IntPtr mHwnd=System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+                MyClass.WindowWrapper revit_hwnd = new MyClass.WindowWrapper(mHwnd);
                 simProject_Rev.MyWinPro.Show(revit_hwnd);
 
                 
@@ -179,8 +179,8 @@ namespace PlaneDe_Rev
 
                             //创建楼层平面
                             FilteredElementCollector clevel = new FilteredElementCollector(doc);
-                            ElementClassFilter level = new ElementClassFilter(typeof(ViewFamilyType));
-                            clevel.WherePasses(level);
+                            ElementClassFilter viewTypeFilter = new ElementClassFilter(typeof(ViewFamilyType));
+                            clevel.WherePasses(viewTypeFilter);
                             ViewFamilyType viewFamilyType = null;
                             foreach (ViewFamilyType item in clevel)
                             {
@@ -201,14 +201,14 @@ namespace PlaneDe_Rev
                     {
                         tran.Start();
 
-                        ElementId SimWally = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构墙_简图", "结构墙_简图")).Id;
-                        FamilySymbol SimWallSymbol = doc.GetElement(SimWally) as FamilySymbol;
+                        ElementId SimWallId = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构墙_简图", "结构墙_简图")).Id;
+                        FamilySymbol SimWallSymbol = doc.GetElement(SimWallId) as FamilySymbol;
 
-                        ElementId SimBeamy = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构梁_简图", "结构梁_简图")).Id;
-                        FamilySymbol SimBeamSymbol = doc.GetElement(SimBeamy) as FamilySymbol;
+                        ElementId SimBeamId = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构梁_简图", "结构梁_简图")).Id;
+                        FamilySymbol SimBeamSymbol = doc.GetElement(SimBeamId) as FamilySymbol;
 
-                        ElementId SimColumny = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构柱_简图", "结构柱_简图")).Id;
-                        FamilySymbol SimColumnSymbol = doc.GetElement(SimColumny) as FamilySymbol;
+                        ElementId SimColumnId = (MyFunction.Function.LoadFamilySym(doc, simProject_Rev.SoftPath + "\\Familys_Rev\\通用模块", "结构柱_简图", "结构柱_简图")).Id;
+                        FamilySymbol SimColumnSymbol = doc.GetElement(SimColumnId) as FamilySymbol;
 
                         //创建墙
                         for (int j = 1; j <= simProject_Rev.Floor[1].WallNum; j++)
