@@ -157,8 +157,8 @@ namespace PlaneDe_Rev
                     {
                         tran.Start();
 
-                        FilteredElementCollector clevel3 = new FilteredElementCollector(doc);
-                        IList<Element> viewList = clevel3.OfClass(typeof(ViewPlan)).ToElements();
+                        FilteredElementCollector viewCollector = new FilteredElementCollector(doc);
+                        IList<Element> viewList = viewCollector.OfClass(typeof(ViewPlan)).ToElements();
                         bool ifView = false;
                         string viewName = "#$临_时#简_图#$-" + (Convert.ToDouble(simProject_Rev.Floor[1].FloorLev) / 1000).ToString("F3");
 
@@ -178,11 +178,11 @@ namespace PlaneDe_Rev
                             simProject_Rev.Floor[1].levelId_Rev = aLevel.Id;
 
                             //创建楼层平面
-                            FilteredElementCollector clevel = new FilteredElementCollector(doc);
+                            FilteredElementCollector viewTypeCollector = new FilteredElementCollector(doc);
                             ElementClassFilter viewTypeFilter = new ElementClassFilter(typeof(ViewFamilyType));
-                            clevel.WherePasses(viewTypeFilter);
+                            viewTypeCollector.WherePasses(viewTypeFilter);
                             ViewFamilyType viewFamilyType = null;
-                            foreach (ViewFamilyType item in clevel)
+                            foreach (ViewFamilyType item in viewTypeCollector)
                             {
                                 if (item.ViewFamily == ViewFamily.FloorPlan)
                                 {
