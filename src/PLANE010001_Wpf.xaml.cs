@@ -594,18 +594,18 @@ namespace PlaneDe_Rev
 
         private void comboBox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int index0 = comboBox.SelectedIndex;
+            int kindIndex = comboBox.SelectedIndex;
             int index = comboBox2.SelectedIndex;
             if(index < 0 || index >= theParas.Count)
             {
                 return;
             }
             string selPara = theParas[index];
-            if(index0 == 3)
+            if(kindIndex == 3)
             {
                 textBox.Text = GetSymbolParaValue(theEle, selPara);
             }
-            else if(index0 == 4)
+            else if(kindIndex == 4)
             {
                 textBox.Text = GetInslParaValue(theEle, selPara);
             }
