@@ -106,8 +106,7 @@ namespace PlaneDe_Rev
             {
                 try
                 {
-                    System.Collections.Generic.List<Autodesk.Revit.DB.Element> SelectedElements = new System.Collections.Generic.List<Autodesk.Revit.DB.Element>();
-                    SelectedElements = UIDoc.Selection.PickElementsByRectangle("请框选需要解除连接的构件[Esc退出]：") as System.Collections.Generic.List<Autodesk.Revit.DB.Element>;
+                    System.Collections.Generic.List<Autodesk.Revit.DB.Element> SelectedElements = UIDoc.Selection.PickElementsByRectangle("请框选需要解除连接的构件[Esc退出]：") as System.Collections.Generic.List<Autodesk.Revit.DB.Element>;
                     using (Autodesk.Revit.DB.Transaction TransBreak = new Autodesk.Revit.DB.Transaction(Doc, "解除连接"))
                     {
                         TransBreak.Start();
