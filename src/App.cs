@@ -44,11 +44,11 @@ namespace PlaneDe_Rev
 
             Autodesk.Revit.DB.Rectangle window_rectangle = MyFunction.Function.GetWindowRectangle(commandData);
 
-            PLANE007001_Wpf Assembly = new PLANE007001_Wpf(Doc, commandData, window_rectangle);
+            PLANE007001_Wpf window = new PLANE007001_Wpf(Doc, commandData, window_rectangle);
             System.IntPtr pt = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(Assembly);
+            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(window);
             helper.Owner = pt;
-            Assembly.Show();
+            window.Show();
 
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -64,11 +64,11 @@ namespace PlaneDe_Rev
 
             Autodesk.Revit.DB.Rectangle window_rectangle = MyFunction.Function.GetWindowRectangle(commandData);
 
-            PLANE010001_Wpf Assembly = new PLANE010001_Wpf(Doc, commandData, window_rectangle);
+            PLANE010001_Wpf window = new PLANE010001_Wpf(Doc, commandData, window_rectangle);
             System.IntPtr pt = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(Assembly);
+            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(window);
             helper.Owner = pt;
-            Assembly.Show();
+            window.Show();
 
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -84,11 +84,11 @@ namespace PlaneDe_Rev
 
             Autodesk.Revit.DB.Rectangle window_rectangle = MyFunction.Function.GetWindowRectangle(commandData);
 
-            PLANE003002_Wpf Assembly = new PLANE003002_Wpf(Doc, commandData, window_rectangle);
+            PLANE003002_Wpf window = new PLANE003002_Wpf(Doc, commandData, window_rectangle);
             System.IntPtr pt = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(Assembly);
+            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(window);
             helper.Owner = pt;
-            Assembly.Show();
+            window.Show();
 
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -157,8 +157,8 @@ namespace PlaneDe_Rev
             if (PLANE_001001.GetRevitModelPath(Doc, commandData, false))
             {
                 PLANE_001001.LoadModelRelateData();
-                PLANE001001sub003_Wpf Assembly = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
-                Assembly.ShowDialog();
+                PLANE001001sub003_Wpf window = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
+                window.ShowDialog();
             }
 
             return Autodesk.Revit.UI.Result.Succeeded;

@@ -35,8 +35,8 @@ namespace PlaneDe_Rev
             switch (tResult)
             {
                 case TaskDialogResult.CommandLink1:
-                    PLANE001001sub003_Wpf Assembly = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
-                    Assembly.ShowDialog();
+                    PLANE001001sub003_Wpf window = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
+                    window.ShowDialog();
                     break;
 
             }
