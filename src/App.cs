@@ -18,9 +18,9 @@ namespace PlaneDe_Rev
             Autodesk.Revit.DB.ElementCategoryFilter filterCategory = new Autodesk.Revit.DB.ElementCategoryFilter(Autodesk.Revit.DB.BuiltInCategory.OST_DetailComponents);
             Autodesk.Revit.DB.LogicalAndFilter filter = new Autodesk.Revit.DB.LogicalAndFilter(typeFilter_GD, filterCategory);
             System.Collections.Generic.IList<Autodesk.Revit.DB.Element> ColectorLists = collector.WherePasses(filter).ToElements();
-            using (Autodesk.Revit.DB.Transaction TransGroup1 = new Autodesk.Revit.DB.Transaction(Doc, "清除差异标记"))
+            using (Autodesk.Revit.DB.Transaction TransClear = new Autodesk.Revit.DB.Transaction(Doc, "清除差异标记"))
             {
-                TransGroup1.Start();
+                TransClear.Start();
                 foreach (Autodesk.Revit.DB.Element e in ColectorLists)
                 {
                     if (e.Name.Contains("差异标记_"))
@@ -28,7 +28,7 @@ namespace PlaneDe_Rev
                         Doc.Delete(e.Id);
                     }
                 }
-                TransGroup1.Commit();
+                TransClear.Commit();
             }
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -112,8 +112,8 @@ namespace PlaneDe_Rev
                         TransBreak.Start();
                         foreach (Autodesk.Revit.DB.Element elem in SelectedElements)
                         {
-                            System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> ElementIdSet1 = Autodesk.Revit.DB.JoinGeometryUtils.GetJoinedElements(Doc, elem);
-                            foreach (Autodesk.Revit.DB.ElementId elemId in ElementIdSet1)
+                            System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> JoinedIds = Autodesk.Revit.DB.JoinGeometryUtils.GetJoinedElements(Doc, elem);
+                            foreach (Autodesk.Revit.DB.ElementId elemId in JoinedIds)
                             {
                                 try
                                 {
@@ -153,11 +153,11 @@ namespace PlaneDe_Rev
             Autodesk.Revit.UI.UIDocument UIDoc = commandData.Application.ActiveUIDocument;
             Autodesk.Revit.DB.Document Doc = UIDoc.Document;
 
-            MyProjectInfo.PLANE001001 PLANE_001001 = new MyProjectInfo.PLANE001001();
-            if (PLANE_001001.GetRevitModelPath(Doc, commandData, false))
+            MyProjectInfo.PLANE001001 bas = new MyProjectInfo.PLANE001001();
+            if (bas.GetRevitModelPath(Doc, commandData, false))
             {
-                PLANE_001001.LoadModelRelateData();
-                PLANE001001sub003_Wpf window = new PLANE001001sub003_Wpf(commandData, PLANE_001001);
+                bas.LoadModelRelateData();
+                PLANE001001sub003_Wpf window = new PLANE001001sub003_Wpf(commandData, bas);
                 window.ShowDialog();
             }
 
