@@ -12,8 +12,8 @@ namespace PlaneDe_Rev
         {
             UIDocument uiDoc = commandData.Application.ActiveUIDocument;
             Document doc = uiDoc.Document;
-            PLANE002001_Wpf pLANE002001_Wpf = new PLANE002001_Wpf(doc, commandData);
-            pLANE002001_Wpf.ShowDialog();
+            PLANE002001_Wpf window = new PLANE002001_Wpf(doc, commandData);
+            window.ShowDialog();
             return Result.Succeeded;
         }
     }

@@ -25,15 +25,15 @@ namespace PlaneDe_Rev
                 }
                 catch
                 {
-                    PLANE011001_Wpf pLANE011001_Wpf = new PLANE011001_Wpf();
-                    pLANE011001_Wpf.ShowDialog();
+                    PLANE011001_Wpf warnWindow = new PLANE011001_Wpf();
+                    warnWindow.ShowDialog();
                     return Result.Succeeded;
                 }
             }
-            PLANE001001_Wpf pLANE001001_Wpf = new PLANE001001_Wpf(doc, commandData);
-            if (pLANE001001_Wpf.plane_001001.GetRevitModelPath(doc, commandData, false))
+            PLANE001001_Wpf relateWindow = new PLANE001001_Wpf(doc, commandData);
+            if (relateWindow.plane_001001.GetRevitModelPath(doc, commandData, false))
             {
-                pLANE001001_Wpf.ShowDialog();
+                relateWindow.ShowDialog();
             }
             return Result.Succeeded;
         }

@@ -29,11 +29,11 @@ namespace PlaneDe_Rev
             if(doc.ActiveView.GenLevel != null)
             {
                 Autodesk.Revit.DB.Rectangle MyRectangle1 = MyFunction.Function.GetWindowRectangle(commandData);
-                PLANE001002_Wpf aaa = new PLANE001002_Wpf(doc, commandData, MyRectangle1);
+                PLANE001002_Wpf window = new PLANE001002_Wpf(doc, commandData, MyRectangle1);
                 IntPtr mHwnd = Process.GetCurrentProcess().MainWindowHandle;
-                WindowInteropHelper helper = new WindowInteropHelper(aaa);
+                WindowInteropHelper helper = new WindowInteropHelper(window);
                 helper.Owner = mHwnd; //通过Owner属性设置父wpf窗口，获取父窗口句柄
-                aaa.Show();
+                window.Show();
             }
             else
             {
