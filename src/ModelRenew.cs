@@ -58,9 +58,9 @@ namespace PlaneDe_Rev
             }
             int HavePro = 0;
             PLANE001001 bas = new PLANE001001();
-            PLANE002001 guid = new PLANE002001();
-            guid.GetRevitModelPath(doc, commandData, false);
-            guid.LoadData();//加载引导数据
+            PLANE002001 regulSet = new PLANE002001();
+            regulSet.GetRevitModelPath(doc, commandData, false);
+            regulSet.LoadData();//加载引导数据
 
             if (bas.GetRevitModelPath(doc, commandData, false))
             {
@@ -122,7 +122,7 @@ namespace PlaneDe_Rev
                         if (bas.ModelRelate[q].ModelType == "EasyBIM")
                         {
                             EBimToRevit.EbToRvt eBimToRevit = new EBimToRevit.EbToRvt();
-                            eBimToRevit.Renew(commandData, doc, proR.MyWinPro, bas.ModelRelate[q].ModelPath, bas, guid, uidoc);
+                            eBimToRevit.Renew(commandData, doc, proR.MyWinPro, bas.ModelRelate[q].ModelPath, bas, regulSet, uidoc);
                             proR.MyWinPro.Close();
                             return Result.Succeeded;
                         }
