@@ -38,10 +38,10 @@ namespace MyIUpdater
             string EdgeCode = null;
             foreach (ElementId id in data.GetModifiedElementIds())
             {
-                FamilyInstance origValue = doc.GetElement(id) as FamilyInstance;
-                if (origValue.Name == "L字形_详图_边缘构件")
+                FamilyInstance modified = doc.GetElement(id) as FamilyInstance;
+                if (modified.Name == "L字形_详图_边缘构件")
                 {
-                    foreach (Parameter ii in origValue.Parameters)
+                    foreach (Parameter ii in modified.Parameters)
                     {
                         if (ii.Definition.Name == "L字形_详图_放样1Id")
                         {
@@ -129,10 +129,10 @@ namespace MyIUpdater
                     }
                 }
 
-                if (origValue.Name == "L字形_平面")
+                if (modified.Name == "L字形_平面")
                 {
 
-                    foreach (Parameter ii in origValue.Parameters)
+                    foreach (Parameter ii in modified.Parameters)
                     {
                         if (ii.Definition.Name == "编号")
                         {
@@ -160,14 +160,14 @@ namespace MyIUpdater
 
 
                    
-                    var gg1 = new FilteredElementCollector(doc);
+                    var collector = new FilteredElementCollector(doc);
                     ElementClassFilter famFilter1 = new ElementClassFilter(typeof(FamilyInstance));// 按族类型名称
-                    gg1.WherePasses(famFilter1);
-                    foreach (Element qq in gg1)
+                    collector.WherePasses(famFilter1);
+                    foreach (Element elem in collector)
                     {
                         string SecName = null;
-                        FamilyInstance mm = qq as FamilyInstance;
-                        foreach (Parameter ii in mm.Parameters)
+                        FamilyInstance section = elem as FamilyInstance;
+                        foreach (Parameter ii in section.Parameters)
                         {
                             if (ii.Definition.Name == "边缘构件编号")
                             {
@@ -175,9 +175,9 @@ namespace MyIUpdater
                             }
 
                         }
-                        if (SecName == EdgeCode && mm.Name == "L字形_详图_边缘构件")
+                        if (SecName == EdgeCode && section.Name == "L字形_详图_边缘构件")
                         {
-                            foreach (Parameter ii in mm.Parameters)
+                            foreach (Parameter ii in section.Parameters)
                             {
 
                                 if (ii.Definition.Name == "B1")
