@@ -71,22 +71,22 @@ namespace MyFunction
             Document doc = commandData.Application.ActiveUIDocument.Document;
             try
             {
-                CADLinkType cADLinkType = null;
-                foreach (ImportInstance e1 in new FilteredElementCollector(doc).OfClass(typeof(ImportInstance)))
+                CADLinkType linkType = null;
+                foreach (ImportInstance inst in new FilteredElementCollector(doc).OfClass(typeof(ImportInstance)))
                 {
-                    if (GetCADLinkPath(doc, e1) == CadPath)
+                    if (GetCADLinkPath(doc, inst) == CadPath)
                     {
-                        cADLinkType = doc.GetElement(e1.GetTypeId()) as CADLinkType;
+                        linkType = doc.GetElement(inst.GetTypeId()) as CADLinkType;
                         break;
                     }
                 }
-                if (cADLinkType != null)
+                if (linkType != null)
                 {
                     //删除链接类型及其实例
                     using (Transaction trans = new Transaction(doc, "移除CAD链接"))
                     {
                         trans.Start();
-                        doc.Delete(cADLinkType.Id);
+                        doc.Delete(linkType.Id);
                         trans.Commit();
                     }
                     System.Windows.Forms.MessageBox.Show("CAD链接已成功移除！");
