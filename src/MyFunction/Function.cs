@@ -50,7 +50,7 @@ namespace MyFunction
                     trans.Start();
                     DWGImportOptions dwgImportOption = new DWGImportOptions();
                     dwgImportOption.AutoCorrectAlmostVHLines = true;
-                    ElementId eid = null;
+                    ElementId eid;
                     doc.Link(CadPath, dwgImportOption, doc.ActiveView, out eid);
                     ImportInstance ImportInst = doc.GetElement(eid) as ImportInstance;
                     ImportInst.Pinned = false;
@@ -132,7 +132,7 @@ namespace MyFunction
         /// </summary>
         public static void PlaceText(Document doc, UIDocument uidoc, string path)
         {
-            FamilySymbol symbol = null;
+            FamilySymbol symbol;
             using (Transaction trans = new Transaction(doc, "载入文注族"))
             {
                 trans.Start();
