@@ -155,11 +155,11 @@ namespace MyProjectInfo
         {
             FamilyInstance instance = e as FamilyInstance;
             ElementId levelId = e.LevelId != ElementId.InvalidElementId ? e.LevelId : (instance != null && instance.Host != null ? instance.Host.Id : null);
-            int n = Array.FindIndex(Floor_Rev, f => f.levelId_Rev == levelId);
-            int j = ifVertical ? n + 1 : n;
-            if (n >= 0 && j <= FloorNum_Rev && IfInModel(e, modelIdList))
+            int levelFloor = Array.FindIndex(Floor_Rev, f => f.levelId_Rev == levelId);
+            int floor = ifVertical ? levelFloor + 1 : levelFloor;
+            if (levelFloor >= 0 && floor <= FloorNum_Rev && IfInModel(e, modelIdList))
             {
-                return Floor_Rev[j];
+                return Floor_Rev[floor];
             }
             return null;
         }
@@ -186,11 +186,11 @@ namespace MyProjectInfo
         /// <summary>
         /// 加入从1开始编号的数组
         /// </summary>
-        private static void Add<T>(ref T[] array, ref int num, T item)
+        private static void Add<T>(ref T[] array, ref int count, T item)
         {
-            num++;
-            Array.Resize(ref array, Math.Max(array.Length, num + 1));
-            array[num] = item;
+            count++;
+            Array.Resize(ref array, Math.Max(array.Length, count + 1));
+            array[count] = item;
         }
     }
 }
