@@ -218,9 +218,9 @@ namespace PlaneDe_Rev
                         {
                             if(tProject.Axis_Rev[i].IsCurved==false)
                             {
-                                for (int j = 0; j < dCont.Content; j++)
+                                for (int j = 0; j < dCont.Count; j++)
                                 {
-                                    int dId = dCont.ShowData();
+                                    int dId = dCont.NextData();
                                     if (OProject.Axis_Rev[dId].IsCurved == false)
                                     {
                                         if (MyMath.MathCal.IfParallel(tProject.Axis_Rev[i].Axis, OProject.Axis_Rev[dId].Axis, 0.01))
@@ -230,7 +230,7 @@ namespace PlaneDe_Rev
                                             {
                                                 tProject.Axis_Rev[i].newAxisName = OProject.Axis_Rev[dId].AxisName;
                                                 dCont.DataDecrease(dId);
-                                                j = dCont.Content + 2;
+                                                j = dCont.Count + 2;
                                             }
                                         }
                                     }
@@ -239,9 +239,9 @@ namespace PlaneDe_Rev
                             }
                             else
                             {
-                                for (int j = 0; j < dCont.Content; j++)
+                                for (int j = 0; j < dCont.Count; j++)
                                 {
-                                    int dId = dCont.ShowData();
+                                    int dId = dCont.NextData();
                                     if(OProject.Axis_Rev[dId].IsCurved==true)
                                     {
                                         tProject.Axis_Rev[i].GetRadiusAndCenter();
@@ -250,7 +250,7 @@ namespace PlaneDe_Rev
                                         {
                                             tProject.Axis_Rev[i].newAxisName = OProject.Axis_Rev[dId].AxisName;
                                             dCont.DataDecrease(dId);
-                                            j = dCont.Content + 2;
+                                            j = dCont.Count + 2;
                                         }
                                     }
                                 }
@@ -278,7 +278,7 @@ namespace PlaneDe_Rev
                             }
                         }
 
-                        for (int i = 0; i < dCont.Content; i++)
+                        for (int i = 0; i < dCont.Count; i++)
                         {
                             int dataI = dCont.Data[i];
                             MyProjectInfo.ErrorOrWarningInfo errorInfo = new MyProjectInfo.ErrorOrWarningInfo("同步轴网", "新增轴线"
@@ -441,9 +441,9 @@ namespace PlaneDe_Rev
                         {
                             if (tProject.Axis_Rev[i].IsCurved == false)
                             {
-                                for (int j = 0; j < dCont.Content; j++)
+                                for (int j = 0; j < dCont.Count; j++)
                                 {
-                                    int dId = dCont.ShowData();
+                                    int dId = dCont.NextData();
                                     if (OProject.Axis_Rev[dId].IsCurved == false)
                                     {
                                         if (MyMath.MathCal.IfParallel(tProject.Axis_Rev[i].Axis, OProject.Axis_Rev[dId].Axis, 0.01))
@@ -453,7 +453,7 @@ namespace PlaneDe_Rev
                                             {
                                                 tProject.Axis_Rev[i].newAxisName = OProject.Axis_Rev[dId].AxisName;
                                                 dCont.DataDecrease(dId);
-                                                j = dCont.Content + 2;
+                                                j = dCont.Count + 2;
                                             }
                                         }
                                     }
@@ -462,9 +462,9 @@ namespace PlaneDe_Rev
                             }
                             else
                             {
-                                for (int j = 0; j < dCont.Content; j++)
+                                for (int j = 0; j < dCont.Count; j++)
                                 {
-                                    int dId = dCont.ShowData();
+                                    int dId = dCont.NextData();
                                     if (OProject.Axis_Rev[dId].IsCurved == true)
                                     {
                                         tProject.Axis_Rev[i].GetRadiusAndCenter();
@@ -473,7 +473,7 @@ namespace PlaneDe_Rev
                                         {
                                             tProject.Axis_Rev[i].newAxisName = OProject.Axis_Rev[dId].AxisName;
                                             dCont.DataDecrease(dId);
-                                            j = dCont.Content + 2;
+                                            j = dCont.Count + 2;
                                         }
                                     }
                                 }
@@ -517,7 +517,7 @@ namespace PlaneDe_Rev
                                 }
                             }
 
-                            if (dCont.Content > 0)
+                            if (dCont.Count > 0)
                             {
                                 //求标高
                                 List<Level> viewLevelList = new List<Level>();
@@ -529,7 +529,7 @@ namespace PlaneDe_Rev
                                 }
                                 viewLevelList.Sort((a, b) => a.Elevation.CompareTo(b.Elevation));
 
-                                for (int i = 0; i < dCont.Content; i++)
+                                for (int i = 0; i < dCont.Count; i++)
                                 {
                                     int dataI = dCont.Data[i];
 
@@ -765,9 +765,9 @@ namespace PlaneDe_Rev
                                 {
                                     if (tProject.Axis_Rev[i].IsCurved == false)
                                     {
-                                        for (int j = 0; j < dCont.Content; j++)
+                                        for (int j = 0; j < dCont.Count; j++)
                                         {
-                                            int dId = dCont.ShowData();
+                                            int dId = dCont.NextData();
                                             if (AxL[dId].IsCurved == false)
                                             {
                                                 if (MyMath.MathCal.IfParallel(tProject.Axis_Rev[i].Axis, AxL[dId].Axis, 0.01))
@@ -777,7 +777,7 @@ namespace PlaneDe_Rev
                                                     {
                                                         tProject.Axis_Rev[i].newAxisName = tProject.Axis_Rev[i].AxisName;
                                                         dCont.DataDecrease(dId);
-                                                        j = dCont.Content + 2;
+                                                        j = dCont.Count + 2;
                                                     }
                                                 }
                                             }
@@ -785,9 +785,9 @@ namespace PlaneDe_Rev
                                     }
                                     else
                                     {
-                                        for (int j = 0; j < dCont.Content; j++)
+                                        for (int j = 0; j < dCont.Count; j++)
                                         {
-                                            int dId = dCont.ShowData();
+                                            int dId = dCont.NextData();
                                             if (AxL[dId].IsCurved == true)
                                             {
                                                 tProject.Axis_Rev[i].GetRadiusAndCenter();
@@ -796,7 +796,7 @@ namespace PlaneDe_Rev
                                                 {
                                                     tProject.Axis_Rev[i].newAxisName = tProject.Axis_Rev[i].AxisName;
                                                     dCont.DataDecrease(dId);
-                                                    j = dCont.Content + 2;
+                                                    j = dCont.Count + 2;
                                                 }
                                             }
                                         }
@@ -815,9 +815,9 @@ namespace PlaneDe_Rev
 
                                 }
 
-                                if (dCont.Content > 0)
+                                if (dCont.Count > 0)
                                 {
-                                    for (int i = 0; i < dCont.Content; i++)
+                                    for (int i = 0; i < dCont.Count; i++)
                                     {
                                         int dataI = dCont.Data[i];
                                         MyProjectInfo.ErrorOrWarningInfo errorInfo = new MyProjectInfo.ErrorOrWarningInfo("同步轴网", "新增轴线"
@@ -1053,9 +1053,9 @@ namespace PlaneDe_Rev
                                 {
                                     if (tProject.Axis_Rev[i].IsCurved == false)
                                     {
-                                        for (int j = 0; j < dCont.Content; j++)
+                                        for (int j = 0; j < dCont.Count; j++)
                                         {
-                                            int dId = dCont.ShowData();
+                                            int dId = dCont.NextData();
                                             if (AxL[dId].IsCurved == false)
                                             {
                                                 if (MyMath.MathCal.IfParallel(tProject.Axis_Rev[i].Axis, AxL[dId].Axis, 0.01))
@@ -1065,7 +1065,7 @@ namespace PlaneDe_Rev
                                                     {
                                                         tProject.Axis_Rev[i].newAxisName = tProject.Axis_Rev[i].AxisName;
                                                         dCont.DataDecrease(dId);
-                                                        j = dCont.Content + 2;
+                                                        j = dCont.Count + 2;
                                                     }
                                                 }
                                             }
@@ -1073,9 +1073,9 @@ namespace PlaneDe_Rev
                                     }
                                     else
                                     {
-                                        for (int j = 0; j < dCont.Content; j++)
+                                        for (int j = 0; j < dCont.Count; j++)
                                         {
-                                            int dId = dCont.ShowData();
+                                            int dId = dCont.NextData();
                                             if (AxL[dId].IsCurved == true)
                                             {
                                                 tProject.Axis_Rev[i].GetRadiusAndCenter();
@@ -1084,7 +1084,7 @@ namespace PlaneDe_Rev
                                                 {
                                                     tProject.Axis_Rev[i].newAxisName = tProject.Axis_Rev[i].AxisName;
                                                     dCont.DataDecrease(dId);
-                                                    j = dCont.Content + 2;
+                                                    j = dCont.Count + 2;
                                                 }
                                             }
                                         }
@@ -1111,7 +1111,7 @@ namespace PlaneDe_Rev
                                         }
                                     }
 
-                                    if (dCont.Content > 0)
+                                    if (dCont.Count > 0)
                                     {
                                         //求标高
                                         List<Level> viewLevelList = new List<Level>();
@@ -1124,7 +1124,7 @@ namespace PlaneDe_Rev
                                         viewLevelList.Sort((a, b) => a.Elevation.CompareTo(b.Elevation));
 
 
-                                        for (int i = 0; i < dCont.Content; i++)
+                                        for (int i = 0; i < dCont.Count; i++)
                                         {
                                             int dataI = dCont.Data[i];
 

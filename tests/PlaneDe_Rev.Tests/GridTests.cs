@@ -84,9 +84,9 @@ namespace PlaneDe_Rev.Tests
             for (int i = 1; i <= tProject.AxisNum_Rev; i++)
             {
                 CSimAxis_Rev a = tProject.Axis_Rev[i];
-                for (int j = 0; j < dCont.Content; j++)
+                for (int j = 0; j < dCont.Count; j++)
                 {
-                    int dId = dCont.ShowData();
+                    int dId = dCont.NextData();
                     CSimAxis_Rev b = oProject.Axis_Rev[dId];
                     if (a.IsCurved != b.IsCurved) continue;
                     if (a.IsCurved) { a.GetRadiusAndCenter(); b.GetRadiusAndCenter(); }
@@ -95,7 +95,7 @@ namespace PlaneDe_Rev.Tests
                     {
                         a.newAxisName = b.AxisName;
                         dCont.DataDecrease(dId);
-                        j = dCont.Content + 2;
+                        j = dCont.Count + 2;
                     }
                 }
             }
