@@ -31,7 +31,14 @@ namespace PlaneDe_Rev
                 breakFamily = MyFunction.Function.LoadFamilySym(doc, path + @"\Familys_Rev" + "\\" + "通用模块", "折断线", "折断线");
                 trans1.Commit();
             }
-            uidoc.PromptForFamilyInstancePlacement(breakFamily);
+            try
+            {
+                uidoc.PromptForFamilyInstancePlacement(breakFamily);
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+            {
+                //Esc结束放置
+            }
 
             return Result.Succeeded;
         }

@@ -139,7 +139,14 @@ namespace MyFunction
                 symbol = LoadFamilySym(doc, Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), null);
                 trans.Commit();
             }
-            uidoc.PromptForFamilyInstancePlacement(symbol);
+            try
+            {
+                uidoc.PromptForFamilyInstancePlacement(symbol);
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+            {
+                //Esc结束放置
+            }
         }
 
         /// <summary>

@@ -101,15 +101,13 @@ namespace Autodesk.Revit.UI
         public IList<UIView> GetOpenUIViews() => views.Where(v => Document.GetElement(v.ViewId) != null).ToList();
         public void RefreshActiveView() { }
 
-        /// <summary>Places instances of the symbol, one a line of input, until Esc; each placement is its own transaction.</summary>
+        /// <summary>Places instances of the symbol, one a line of input, until Esc, which ends it with OperationCanceledException as in Revit; each placement is its own transaction.</summary>
         public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol)
         {
             if (Document.OpenTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("事务打开时不能放置。");
             while (true)
             {
-                double[] v;
-                try { v = UserInput.Numbers("放置 " + familySymbol.Name + " [Esc退出]：", 2, 4); }
-                catch (Autodesk.Revit.Exceptions.OperationCanceledException) { return; }
+                double[] v = UserInput.Numbers("放置 " + familySymbol.Name + " [Esc退出]：", 2, 4);
                 double z = ActiveView?.GenLevel?.Elevation ?? 0;
                 using (Transaction t = new Transaction(Document, "放置 " + familySymbol.Name))
                 {
