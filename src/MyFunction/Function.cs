@@ -205,11 +205,17 @@ namespace MyFunction
         public static void ChangFontType2(Document doc, FamilySymbol familySymbol, PLANE009001 plane009001)
         {
             Document familyDoc = doc.EditFamily(familySymbol.Family);
-            if (ChangFontType1(familyDoc, plane009001) > 0)
+            try
             {
-                familyDoc.LoadFamily(doc, new MyClass.CMyFamilyLoadOptions());
+                if (ChangFontType1(familyDoc, plane009001) > 0)
+                {
+                    familyDoc.LoadFamily(doc, new MyClass.CMyFamilyLoadOptions());
+                }
             }
-            familyDoc.Close(false);
+            finally
+            {
+                familyDoc.Close(false);
+            }
         }
 
         private static bool IfTextChange(CSimTextTypeInfo info)
