@@ -67,6 +67,12 @@ namespace PlaneDe_Rev
         /// <param name="e">参数2</param>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (!this.IsEnabled)
+            {
+                //正在修改文字样式
+                e.Cancel = true;
+                return;
+            }
             try
             {
                 for (int i = 0; i < this.Plane009001.TextTypeList.Count; i++)
@@ -94,6 +100,7 @@ namespace PlaneDe_Rev
         /// <param name="e">参数2</param>
         private void button2_Click(object sender, RoutedEventArgs e)
         {
+            this.IsEnabled = false;
             try
             {
                 for (int i = 0; i < this.Plane009001.TextTypeList.Count; i++)
@@ -201,11 +208,19 @@ namespace PlaneDe_Rev
                     progressBar.Value = (100 * count) / FamilySymbolList.Count;
                     System.Windows.Forms.Application.DoEvents();
                 }
-                progressBar.Visibility = System.Windows.Visibility.Hidden;
             }
-            catch
+            catch (FormatException)
             {
                 MessageBox.Show("数据格式有误，请检查!");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("修改文字样式时发生异常：" + ex.Message);
+            }
+            finally
+            {
+                progressBar.Visibility = System.Windows.Visibility.Hidden;
+                this.IsEnabled = true;
             }
         }
     }
