@@ -110,7 +110,7 @@ namespace PlaneDe_Rev
                     }
                 }
             }
-            catch
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {
             }
             return Result.Succeeded;
