@@ -270,8 +270,9 @@ namespace PlaneDe_Rev
                                 }
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            WF.MessageBox.Show("显示计算模型与Revit模型差异列表时发生异常：" + ex.Message);
                         }
                         q = bas.ModelRelate.Count + 2;
                     }

@@ -759,8 +759,9 @@ namespace PlaneDe_Rev
                                     }                            
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                System.Windows.Forms.MessageBox.Show("创建视图时发生异常：" + ex.Message);
                             }
                             tran.Commit();
                         }
@@ -776,6 +777,7 @@ namespace PlaneDe_Rev
                             if (projectInfo.ModeFloorName[j - 1].IfChoose)
                             {
                                 MyuiDoc.ActiveView = myProjecct.Floor_Rev[j].views_Rev[0];
+                                UIactiveview = MyuiDoc.GetOpenUIViews().First(v => v.ViewId == MyuiDoc.ActiveView.Id);
                                 UIactiveview.ZoomToFit();//缩放到合适大小
 
                                 UIactiveview.ZoomToFit();//缩放到合适大小
@@ -792,7 +794,10 @@ namespace PlaneDe_Rev
                         {
                             myProjecct.ShowImportErrorInfo(MyDoc, "模型创建待解决问题列表", win,"平面模块标记");
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            System.Windows.Forms.MessageBox.Show("显示模型创建待解决问题列表时发生异常：" + ex.Message);
+                        }
 
                         i = projectInfo.ModelRelate.Count + 2;//跳出
 

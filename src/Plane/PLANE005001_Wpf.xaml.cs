@@ -301,9 +301,10 @@ namespace PlaneDe_Rev
                             tProject.ShowImportErrorInfo(doc, "轴网变更列表", rect, "");
                             tProject.MyWinPro.Close();
                         }
-                        catch
+                        catch (Exception ex)
                         {
                             tProject.MyWinPro.Close();
+                            System.Windows.Forms.MessageBox.Show("显示轴网变更列表时发生异常：" + ex.Message);
                         }
 
 
@@ -839,9 +840,10 @@ namespace PlaneDe_Rev
                                     tProject.ShowImportErrorInfo(doc, "轴网变更列表", rect, "");
                                     tProject.MyWinPro.Close();
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
                                     tProject.MyWinPro.Close();
+                                    System.Windows.Forms.MessageBox.Show("显示轴网变更列表时发生异常：" + ex.Message);
                                 }
 
 
