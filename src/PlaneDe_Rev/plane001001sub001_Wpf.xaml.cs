@@ -167,6 +167,7 @@ namespace PlaneDe_Rev
                             if (item.Name == viewName)
                             {
                                 simProject_Rev.Floor[1].view_Rev = item;
+                                simProject_Rev.Floor[1].levelId_Rev = item.GenLevel.Id;
                                 ifView = true;
                                 break;
                             }
