@@ -433,9 +433,10 @@ namespace PlaneDe_Rev
                                     #endregion
                                     SimProject_Rev_01.MyWinPro.Close();
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
                                     SimProject_Rev_01.MyWinPro.Close();
+                                    System.Windows.Forms.MessageBox.Show("删除无效区域范围内的构件时发生异常：" + ex.Message);
                                 }
                             }
 
@@ -750,7 +751,12 @@ namespace PlaneDe_Rev
                     {
                         MyProjectInfo.CSimProject_Rev SimProject_Rev_01 = new MyProjectInfo.CSimProject_Rev(commandData);
                         SimProject_Rev_01.LevelClear(commandData, doc, ModelRelateInfo.ModelId);
+                        bool ifactiv = plane_001001.ModelRelate[indx].IfActiv;
                         plane_001001.ModelRelate.RemoveAt(indx);
+                        if (ifactiv && plane_001001.ModelRelate.Count > 0)
+                        {
+                            plane_001001.ModelRelate[Math.Max(indx - 1, 0)].IfActiv = true;
+                        }
                     }
                     else if (TaskDialogResult.CommandLink2 == tResult)
                     {
