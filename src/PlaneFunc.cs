@@ -28,6 +28,10 @@ namespace PlaneDe_Rev
                     }
                 }
             }
+            if (ErrorDescribe != null)
+            {
+                AlertWin.MainContent = AlertWin.MainContent + "\n\r" + string.Join("\n\r", ErrorDescribe);
+            }
             AlertWin.FooterText = "上传报错模型可以让BIMI团队更快的完善程序，BIMI团队承诺将对您上传的所有数据进行保密！对于程序bug给您带来的不便我们在此深表歉意！";
             AlertWin.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "【上传报错模型】");
             AlertWin.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "【退出】");
